@@ -1,0 +1,51 @@
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+namespace Garlavel
+{
+	[ComVisible(false)]
+	[AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
+	public class DbChaveSimplesAttribute : Attribute
+	{
+		private bool fAutoIncrement = false;
+		private string fName = null;
+
+		public DbChaveSimplesAttribute()
+			: this(true)
+		{
+		}
+
+		public DbChaveSimplesAttribute(string name)
+			: this(true)
+		{
+			fName = name;
+		}
+
+		public DbChaveSimplesAttribute(bool autoIncrement)
+		{
+			fAutoIncrement = autoIncrement;
+		}
+
+		public bool AutoIncrement
+		{
+			get
+			{
+				return fAutoIncrement;
+			}
+		}
+
+		public string Name
+		{
+			get
+			{
+				return fName;
+			}
+		}
+
+		public static bool IsDefined(PropertyInfo info)
+		{
+			return Attribute.IsDefined(info, typeof(DbChaveSimplesAttribute));
+		}
+	}
+}

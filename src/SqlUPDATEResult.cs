@@ -1,0 +1,9 @@
+using System.Runtime.InteropServices;
+
+namespace Garlavel
+{
+	[ComVisible(false)]
+	public class SqlUPDATEResult : InfoResult
+	{
+	}
+}
