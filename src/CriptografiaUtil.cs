@@ -55,7 +55,8 @@ namespace Garlavel
 		{
 			if (string.IsNullOrEmpty(texto))
 				return texto;
-			texto = texto.ToUpper();
+			if (criptografar)
+				texto = texto.ToUpper();
 			char[] arr = texto.ToCharArray();
 			for (int i = 0; i < arr.Length; i++)
 			{

@@ -7,7 +7,6 @@ namespace Garlavel
   using System.Windows.Forms;
   using Garlavel.Garlavel_Util;
   using Garlavel.Controls;
-  using Garlavel.Dados;
 
   /// <summary>
   /// Summary description for FormExportarExcelHml.
@@ -299,6 +298,7 @@ namespace Garlavel
       this.botaoConfirmar.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("botaoConfirmar.OcxState")));
       this.botaoConfirmar.Size = new System.Drawing.Size(91, 21);
       this.botaoConfirmar.TabIndex = 6;
+      this.botaoConfirmar.Text = "Confirmar";
       this.botaoConfirmar.ClickEvent += new System.EventHandler(this.botaoConfirmar_ClickEvent);
       // 
       // labelHtml

@@ -49,6 +49,7 @@ namespace Garlavel
             this.opPaisagem.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("opPaisagem.OcxState")));
             this.opPaisagem.Size = new System.Drawing.Size(85, 20);
             this.opPaisagem.TabIndex = 6;
+            this.opPaisagem.Text = "Paisagem";
             this.opPaisagem.ClickEvent += new System.EventHandler(this.opPaisagem_ClickEvent);
             // 
             // opRetrato
@@ -78,6 +79,7 @@ namespace Garlavel
             this.grupoLinha.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("grupoLinha.OcxState")));
             this.grupoLinha.Size = new System.Drawing.Size(169, 64);
             this.grupoLinha.TabIndex = 4;
+            this.grupoLinha.Text = "Linhas";
             // 
             // grupoOrientacao
             // 
@@ -86,6 +88,7 @@ namespace Garlavel
             this.grupoOrientacao.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("grupoOrientacao.OcxState")));
             this.grupoOrientacao.Size = new System.Drawing.Size(97, 64);
             this.grupoOrientacao.TabIndex = 3;
+            this.grupoOrientacao.Text = "Orientação";
             // 
             // listImpressoras
             // 
@@ -103,6 +106,7 @@ namespace Garlavel
             this.grupoImpressora.Size = new System.Drawing.Size(505, 118);
             this.grupoImpressora.TabIndex = 1;
             this.grupoImpressora.TabStop = false;
+            this.grupoImpressora.Text = "Impressora";
             // 
             // axTabControl
             // 
@@ -120,6 +124,7 @@ namespace Garlavel
             this.botaoCancelar.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("botaoCancelar.OcxState")));
             this.botaoCancelar.Size = new System.Drawing.Size(94, 21);
             this.botaoCancelar.TabIndex = 11;
+            this.botaoCancelar.Text = "Cancelar";
             this.botaoCancelar.ClickEvent += new System.EventHandler(this.botaoCancelar_ClickEvent);
             // 
             // botaoImprimir
@@ -129,6 +134,7 @@ namespace Garlavel
             this.botaoImprimir.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("botaoImprimir.OcxState")));
             this.botaoImprimir.Size = new System.Drawing.Size(94, 21);
             this.botaoImprimir.TabIndex = 10;
+            this.botaoImprimir.Text = "Imprimir";
             this.botaoImprimir.ClickEvent += new System.EventHandler(this.botaoImprimir_ClickEvent);
             // 
             // ckGarlavelPDF

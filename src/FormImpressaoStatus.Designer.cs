@@ -41,6 +41,7 @@ namespace Garlavel {
             this.botaoCancelar.Size = new System.Drawing.Size(95, 23);
             this.botaoCancelar.TabIndex = 2;
             this.botaoCancelar.TabStop = false;
+            this.botaoCancelar.Text = "Cancelar";
             this.botaoCancelar.ClickEvent += new System.EventHandler(this.botaoCancelar_ClickEvent);
             // 
             // progressBar1

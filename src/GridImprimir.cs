@@ -162,6 +162,13 @@ namespace Garlavel
                 continue;
             }
 
+            // Fechar a janela de status
+            if (fStatus != null)
+            {
+                fStatus.Dispose();
+                fStatus = null;
+            }
+
             // Salvar
             if (!xErro)
             {

@@ -127,6 +127,13 @@ namespace Garlavel
                 xCurrentG = Garlavel.Drawing.XGraphics.FromPdfPage(pdf);
             }
 
+            // Fechar a janela de status
+            if (fStatus != null)
+            {
+                fStatus.Dispose();
+                fStatus = null;
+            }
+
             if (!xErro)
             {
                 using (SaveFileDialog dialog = new SaveFileDialog())
@@ -351,14 +358,21 @@ namespace Garlavel
         void fPrinter_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
         {
             StringFormat format = new StringFormat();
+            // O Mono não troca largura e altura de PageBounds na orientação paisagem
+            Rectangle pageBounds = e.PageBounds;
+            if (e.PageSettings.Landscape && pageBounds.Width < pageBounds.Height)
+            {
+                pageBounds = new Rectangle(pageBounds.X, pageBounds.Y, pageBounds.Height, pageBounds.Width);
+            }
+
             fPagina++;
             if (fPagina == 1)
             {
                 fTextFont = new System.Drawing.Font("Times New Roman", 9.5f);
                 SizeF textSize = e.Graphics.MeasureString("X", fTextFont);
                 fLinhaHeight = textSize.Height;
-                fLarguraPagina = e.PageBounds.Width;
-                fLinhasPorPagina = (int)(((float)e.PageBounds.Height + (e.MarginBounds.Top * 2)) / (fLinhaHeight + 3));
+                fLarguraPagina = pageBounds.Width;
+                fLinhasPorPagina = (int)(((float)pageBounds.Height + (e.MarginBounds.Top * 2)) / (fLinhaHeight + 3));
                 fLinhas = fGrid.Rows + 1;
                 for (int ic = 0; ic < fGrid.Cols; ic++)
                 {
@@ -382,15 +396,15 @@ namespace Garlavel
                 }
             }
             int i = 0;
-            e.Graphics.DrawString(fLinha1, fTextFont, Brushes.Black, new RectangleF(0, i * fLinhaHeight, e.PageBounds.Width, (float)fLinhaHeight));
+            e.Graphics.DrawString(fLinha1, fTextFont, Brushes.Black, new RectangleF(0, i * fLinhaHeight, pageBounds.Width, (float)fLinhaHeight));
             format.Alignment = StringAlignment.Far;
-            RectangleF rect = new RectangleF(0, i * fLinhaHeight, e.PageBounds.Width, (float)fLinhaHeight);
+            RectangleF rect = new RectangleF(0, i * fLinhaHeight, pageBounds.Width, (float)fLinhaHeight);
             e.Graphics.DrawString(string.Format("Garlavel - Gestão Comercial {0} - {1:dd/MM/yyyy - HH:mm} - Pág. {2}", fVersao, DateTime.Now, fPagina), fTextFont, Brushes.Black, rect, format);
             i = 1;
-            rect = new RectangleF(0, i * fLinhaHeight, e.PageBounds.Width, (float)fLinhaHeight);
+            rect = new RectangleF(0, i * fLinhaHeight, pageBounds.Width, (float)fLinhaHeight);
             e.Graphics.DrawString(fLinha2, fTextFont, Brushes.Black, rect);
             i = 2;
-            rect = new RectangleF(0, i * fLinhaHeight, e.PageBounds.Width, (float)fLinhaHeight);
+            rect = new RectangleF(0, i * fLinhaHeight, pageBounds.Width, (float)fLinhaHeight);
             e.Graphics.DrawString(fLinha3, fTextFont, Brushes.Black, rect);
             e.Graphics.DrawLine(fLinhaSeparadora, new PointF(rect.Left, rect.Top), new PointF(rect.Right - rect.Left, rect.Top));
             RectangleF r = new RectangleF();
@@ -411,9 +425,9 @@ namespace Garlavel
                             groupsIndex.Add(ig);
                         }
                     }
-                    if (groupWidth > e.PageBounds.Width)
+                    if (groupWidth > pageBounds.Width)
                     {
-                        scale = (float)e.PageBounds.Width / groupWidth;
+                        scale = (float)pageBounds.Width / groupWidth;
                     }
 
                     if (groupsIndex.Count > 0)

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace Garlavel.Controls
+{
+    public class CheckBoxEdit : CheckBox
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace Garlavel.Controls
+{
+    public class CheckedListBoxEdit : CheckedListBox
+    {
+    }
+}
