@@ -387,7 +387,7 @@ namespace Garlavel {
 			return retorno;
 		}
 		public bool UpdateDatabaseAumentaCampoTexto(string tabela, string campo, int tamanho) {
-			return !(ExecuteNonQuery(String.Format("ALTER TABLE {0} ALTER COLUMN {1} {2}", tabela, campo, GetTypeName(typeof(string), tamanho)))==-1);
+			return ExecuteNonQueryResult(String.Format("ALTER TABLE {0} ALTER COLUMN {1} {2}", tabela, campo, GetTypeName(typeof(string), tamanho))).Sucesso;
 		}
 
 		public string GetTypeName<T>(int tamanho) {
@@ -517,7 +517,7 @@ namespace Garlavel {
 		}
 
 		public string[] GetListaTables() {
-			DataTable dt = this.GetSchema("Tables", new String[] { null, null, null, "Table" });
+			DataTable dt = this.GetSchema("Tables", new String[] { null, null, null, Tipo == Tipos.Access ? "Table" : "BASE TABLE" });
 			List<string> listTables = new List<string>();
 			foreach (DataRow row in dt.Rows) {
 				listTables.Add(row["TABLE_NAME"].ToString().ToUpper());

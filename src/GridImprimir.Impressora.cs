@@ -23,10 +23,12 @@ namespace Garlavel
             int y = 0;
             int intervaloSeparador = 0;
 
-            // O Mono não troca largura e altura de PageBounds na orientação paisagem
-            Rectangle pagina = e.PageBounds;
+            // Em pontos: na impressora, o Mono (libgdiplus) só põe o texto no lugar nessa unidade,
+            // e não troca largura e altura de PageBounds na orientação paisagem
+            e.Graphics.PageUnit = GraphicsUnit.Point;
+            SizeF pagina = new SizeF(e.PageBounds.Width * 0.72f, e.PageBounds.Height * 0.72f);
             if (e.PageSettings.Landscape && pagina.Width < pagina.Height)
-                pagina = new Rectangle(pagina.X, pagina.Y, pagina.Height, pagina.Width);
+                pagina = new SizeF(pagina.Height, pagina.Width);
 
             fPagina++;
             if (fPagina == 1)
@@ -35,7 +37,9 @@ namespace Garlavel
                 SizeF sizef = e.Graphics.MeasureString("X", fTextFont);
                 fLinhaHeight = sizef.Height;
                 fLarguraPagina = pagina.Width;
-                fLinhasPorPagina = (int)(((float)pagina.Height + (e.MarginBounds.Top * 2)) / (fLinhaHeight + 3));
+                fLinhasPorPagina = (int)((pagina.Height + (e.MarginBounds.Top * 0.72f * 2)) / (fLinhaHeight + 3));
+                // A última linha tem de caber na página (em paisagem, a conta acima passa dela)
+                fLinhasPorPagina = Math.Min(fLinhasPorPagina, (int)(pagina.Height / fLinhaHeight));
 
                 fLinhas = fGrid1.Rows.Count + 1;
 

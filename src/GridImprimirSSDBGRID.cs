@@ -358,11 +358,13 @@ namespace Garlavel
         void fPrinter_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
         {
             StringFormat format = new StringFormat();
-            // O Mono não troca largura e altura de PageBounds na orientação paisagem
-            Rectangle pageBounds = e.PageBounds;
+            // Em pontos: na impressora, o Mono (libgdiplus) só põe o texto no lugar nessa unidade,
+            // e não troca largura e altura de PageBounds na orientação paisagem
+            e.Graphics.PageUnit = GraphicsUnit.Point;
+            Rectangle pageBounds = new Rectangle(0, 0, e.PageBounds.Width * 72 / 100, e.PageBounds.Height * 72 / 100);
             if (e.PageSettings.Landscape && pageBounds.Width < pageBounds.Height)
             {
-                pageBounds = new Rectangle(pageBounds.X, pageBounds.Y, pageBounds.Height, pageBounds.Width);
+                pageBounds = new Rectangle(0, 0, pageBounds.Height, pageBounds.Width);
             }
 
             fPagina++;
@@ -372,7 +374,9 @@ namespace Garlavel
                 SizeF textSize = e.Graphics.MeasureString("X", fTextFont);
                 fLinhaHeight = textSize.Height;
                 fLarguraPagina = pageBounds.Width;
-                fLinhasPorPagina = (int)(((float)pageBounds.Height + (e.MarginBounds.Top * 2)) / (fLinhaHeight + 3));
+                fLinhasPorPagina = (int)(((float)pageBounds.Height + (e.MarginBounds.Top * 72 / 100 * 2)) / (fLinhaHeight + 3));
+                // A última linha tem de caber na página (em paisagem, a conta acima passa dela)
+                fLinhasPorPagina = Math.Min(fLinhasPorPagina, (int)(pageBounds.Height / fLinhaHeight));
                 fLinhas = fGrid.Rows + 1;
                 for (int ic = 0; ic < fGrid.Cols; ic++)
                 {

@@ -177,8 +177,8 @@ namespace AxXtremeSuiteControls
 
     protected override void OnClick(EventArgs e)
     {
-      Checked = true;
       base.OnClick(e);
+      Checked = true; // depois da base: a do Mono, sem AutoCheck, inverte Checked
       if (ClickEvent != null)
       {
         ClickEvent(this, e);
