@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -16,47 +17,34 @@ namespace Garlavel.Tests
     /// GridImprimir e GridImprimirSSDBGRID pela impressora "PDF" do CUPS (.ci/printer.sh) e pela "Garlavel PDF".
     /// Um Timer responde às janelas: FormImpressao, a de salvar, as mensagens e a de status.
     /// </summary>
+    [Collection("Base")]
     public class ImpressaoTests : IDisposable
     {
         const string CUPS = "PDF";
         static readonly string SaidaCups = Path.Combine("/var/spool/cups-pdf", Environment.UserName);
 
-        readonly string fPasta = Path.Combine(Path.GetTempPath(), "garlavel-imp-" + Guid.NewGuid().ToString("N"));
         readonly Form fTela = new Form();
         readonly HostInfo fHost;
+        readonly string fPasta, fGarlavelPdf;
 
-        /// <summary>Base SQL Server numa porta fechada: FormImpressao não acha permissões e fica no padrão.</summary>
-        public class Host : Control
+        /// <summary>GarlavelPDF.dll ao lado da base do host: FormImpressao mostra a "Garlavel PDF"</summary>
+        public ImpressaoTests(BaseTeste baseTeste)
         {
-            public string DbArquivo { get; set; }
-            public int DbTipo { get { return (int)Tipos.SQLServer; } }
-            public string DbServidor { get { return "127.0.0.1,1"; } }
-        }
-
-        public ImpressaoTests()
-        {
-            Directory.CreateDirectory(fPasta);
-            File.WriteAllBytes(Path.Combine(fPasta, "GarlavelPDF.dll"), new byte[0]);
-            fHost = new HostInfo(new Host { DbArquivo = Path.Combine(fPasta, "Garlavel.mdb") });
+            fHost = new HostInfo(baseTeste.Host());
+            fPasta = baseTeste.Pasta;
+            fGarlavelPdf = Path.Combine(fPasta, "GarlavelPDF.dll");
+            File.WriteAllBytes(fGarlavelPdf, new byte[0]);
             fTela.Show();
         }
 
         public void Dispose()
         {
             fTela.Dispose();
-            Directory.Delete(fPasta, true);
+            File.Delete(fGarlavelPdf);
         }
 
         [Fact]
-        public void GridImprimir_Cups_TodasAsLinhasEmPaisagem()
-        {
-            DataGridView grade = Grade(Pedidos(200));
-            string texto = ImprimirCups(() => new GridImprimir(fHost, grade).Imprimir("Linha 1", "Linha 2", "Linha 3", "9.9"), true, "Cliente 200");
-            Conferir(texto, 200, "Codigo", "Cliente", "Valor");
-        }
-
-        [Fact]
-        public void GridImprimir_GarlavelPdf_ComDetalhe()
+        public void GridImprimir_CupsComDetalhe_TodasAsLinhasEmPaisagem()
         {
             DataTable itens = new DataTable();
             itens.Columns.Add("Codigo", typeof(int));
@@ -68,11 +56,19 @@ namespace Garlavel.Tests
             DataGridView detalhe = Grade(itens);
             detalhe.Columns["Qtd"].DefaultCellStyle.Format = "N2";
 
-            string texto = ImprimirPdf(() => new GridImprimir(fHost, Grade(Pedidos(150)), detalhe, "Codigo").Imprimir("Linha 1", "Linha 2", "Linha 3", "9.9"), false, 225);
+            string texto = ImprimirCups(() => new GridImprimir(fHost, Grade(Pedidos(150)), detalhe, "Codigo").Imprimir("Linha 1", "Linha 2", "Linha 3", "9.9"), true, "Produto 150-1");
             Conferir(texto, 150, "Cliente", "Produto", "Qtd");
-            Assert.Contains("Produto 149-2", texto);
-            Assert.Contains("Produto 150-1", texto);
+            foreach (DataRow item in itens.Rows)
+                Assert.Contains((string)item["Produto"], texto);
             Assert.Contains(3m.ToString("N2"), texto);
+        }
+
+        [Fact]
+        public void GridImprimir_GarlavelPdf_TodasAsLinhas()
+        {
+            DataGridView grade = Grade(Pedidos(200));
+            string texto = ImprimirPdf(() => new GridImprimir(fHost, grade).Imprimir("Linha 1", "Linha 2", "Linha 3", "9.9"), false, 200);
+            Conferir(texto, 200, "Codigo", "Cliente", "Valor");
         }
 
         [Fact]
@@ -145,6 +141,7 @@ namespace Garlavel.Tests
         /// <summary>Pela impressora do CUPS; devolve o texto do PDF que o cups-pdf gravou</summary>
         string ImprimirCups(Action imprimir, bool paisagem, string ultima)
         {
+            Assert.Contains(CUPS, PrinterSettings.InstalledPrinters.Cast<string>()); // .ci/printer.sh
             Directory.CreateDirectory(SaidaCups);
             foreach (string f in Directory.GetFiles(SaidaCups, "*.pdf"))
                 File.Delete(f);
@@ -156,9 +153,9 @@ namespace Garlavel.Tests
                 foreach (string f in Directory.GetFiles(SaidaCups, "*.pdf"))
                 {
                     string texto = Rodar("pdftotext", "\"" + f + "\" -");
-                    if (texto.Contains(ultima))
+                    if (texto.Contains(ultima) && File.ReadAllText(f).TrimEnd().EndsWith("%%EOF"))
                     {
-                        Orientacao(f, paisagem, "841 x 595", "595 x 841");
+                        Orientacao(f, paisagem);
                         return texto;
                     }
                 }
@@ -170,24 +167,29 @@ namespace Garlavel.Tests
         /// <summary>Pela "Garlavel PDF"; confere as linhas separadoras (a cada 5) e devolve o texto do PDF</summary>
         string ImprimirPdf(Action imprimir, bool paisagem, int linhasImpressas)
         {
-            string arquivo = Path.Combine(fPasta, "saida.pdf");
+            string arquivo = Path.Combine(fPasta, Guid.NewGuid().ToString("N") + ".pdf");
             FormImpressao.MostrarImpressoraPDF = true;
             Assert.True(Conduzir(imprimir, "Garlavel PDF", paisagem, arquivo, false));
             Assert.Empty(Application.OpenForms.OfType<FormImpressaoStatus>());
-            Orientacao(arquivo, paisagem, "841.89 x 595.276", "595.276 x 841.89");
+            Orientacao(arquivo, paisagem);
 
-            // Uma linha sob o cabeçalho de cada página e uma a cada 5 linhas (a contagem recomeça em cada página)
+            // Uma linha no cabeçalho de cada página e uma a cada 5 linhas (a contagem recomeça em cada página)
             string pdf = File.ReadAllText(arquivo);
             int paginas = Regex.Matches(pdf, "/Type /Page ").Count;
             Assert.InRange(Regex.Matches(pdf, " l S\n").Count - paginas, linhasImpressas / 5 - paginas, linhasImpressas / 5);
-            return Rodar("pdftotext", "\"" + arquivo + "\" -");
+            string texto = Rodar("pdftotext", "\"" + arquivo + "\" -");
+            File.Delete(arquivo);
+            return texto;
         }
 
-        static void Orientacao(string arquivo, bool paisagem, string deitada, string empe)
+        /// <summary>Todas as páginas A4 (em pontos), deitadas ou em pé, sem rotação</summary>
+        static void Orientacao(string arquivo, bool paisagem)
         {
             string info = Rodar("pdfinfo", "-l 99 \"" + arquivo + "\"");
-            Assert.Contains(paisagem ? deitada : empe, info);
-            Assert.DoesNotContain(paisagem ? empe : deitada, info);
+            MatchCollection paginas = Regex.Matches(info, @"size:\s+(\d+)[.\d]* x (\d+)[.\d]* pts");
+            Assert.NotEmpty(paginas);
+            foreach (Match m in paginas)
+                Assert.Equal(paisagem ? "841x595" : "595x841", m.Groups[1].Value + "x" + m.Groups[2].Value.Replace("842", "841"));
             Assert.DoesNotMatch(@"rot:\s+[1-9]", info);
         }
 
@@ -221,7 +223,7 @@ namespace Garlavel.Tests
                         }
                         else if (f is FormImpressaoStatus && cancelar)
                             ((Button)nome("botaoCancelar")).PerformClick();
-                        else if (f.Text == "Save As")
+                        else if (f.GetType().Name == "DialogForm")
                         {
                             salvar = true;
                             c.OfType<ComboBox>().First(x => x.GetType() == typeof(ComboBox) && !x.Text.Contains("*.")).Text = arquivo;

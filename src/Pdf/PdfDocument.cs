@@ -156,6 +156,10 @@ namespace Garlavel.Pdf
         StringBuilder fConteudo = new StringBuilder();
         PdfTrimMargins fTrimMargins = new PdfTrimMargins();
 
+        internal PdfPage()
+        {
+        }
+
         public PageOrientation Orientation { get; set; }
 
         public double Width

@@ -27,29 +27,50 @@ namespace SSDataWidgets_B
   public class Column
   {
     private readonly AxSSDataWidgets_B.AxSSDBGrid fGrid;
+    private string fCaption = string.Empty;
+    private float fWidth = 80;
+    private bool fVisible = true;
+    private Constants_CaptionAlignment fAlignment;
+    private int fHeadForeColor = System.Drawing.SystemColors.ControlText.ToArgb();
 
     internal Column(AxSSDataWidgets_B.AxSSDBGrid grid)
     {
       fGrid = grid;
-      Caption = string.Empty;
       NumberFormat = string.Empty;
-      Width = 80;
-      Visible = true;
-      HeadForeColor = System.Drawing.SystemColors.ControlText.ToArgb();
     }
 
-    public string Caption { get; set; }
+    public string Caption
+    {
+      get { return fCaption; }
+      set { Mudar(ref fCaption, value); }
+    }
 
-    public float Width { get; set; }
+    public float Width
+    {
+      get { return fWidth; }
+      set { Mudar(ref fWidth, value); }
+    }
 
-    public bool Visible { get; set; }
+    public bool Visible
+    {
+      get { return fVisible; }
+      set { Mudar(ref fVisible, value); }
+    }
 
-    public Constants_CaptionAlignment Alignment { get; set; }
+    public Constants_CaptionAlignment Alignment
+    {
+      get { return fAlignment; }
+      set { Mudar(ref fAlignment, value); }
+    }
 
     public string NumberFormat { get; set; }
 
     /// <summary>Cor do texto do cabeçalho, como Color.ToArgb().</summary>
-    public int HeadForeColor { get; set; }
+    public int HeadForeColor
+    {
+      get { return fHeadForeColor; }
+      set { Mudar(ref fHeadForeColor, value); }
+    }
 
     /// <summary>O texto desta coluna na linha do <paramref name="bookmark"/> (de GetBookmark).</summary>
     public string CellText(object bookmark)
@@ -57,6 +78,13 @@ namespace SSDataWidgets_B
       string[] linha = fGrid.Linha((int)bookmark);
       int indice = fGrid.Columns.IndexOf(this);
       return indice < linha.Length ? linha[indice] : string.Empty;
+    }
+
+    /// <summary>Muda o que a grade pinta e a repinta.</summary>
+    private void Mudar<T>(ref T campo, T valor)
+    {
+      campo = valor;
+      fGrid.Invalidate();
     }
   }
 
@@ -288,35 +316,36 @@ namespace AxSSDataWidgets_B
       {
         Rectangle titulo = new Rectangle(0, 0, Width, altura);
         e.Graphics.FillRectangle(SystemBrushes.ActiveCaption, titulo);
-        TextRenderer.DrawText(e.Graphics, Text, Font, titulo, SystemColors.ActiveCaptionText, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+        Escrever(e.Graphics, Text, titulo, SystemColors.ActiveCaptionText, Constants_CaptionAlignment.ssCaptionAlignmentCenter);
         y += altura;
       }
-      List<Column> visiveis = ColunasVisiveis();
       float x = 0;
-      foreach (Column coluna in visiveis)
+      foreach (Column coluna in ColunasVisiveis())
       {
         Rectangle celula = new Rectangle((int)x, y, (int)coluna.Width, altura);
         e.Graphics.FillRectangle(SystemBrushes.Control, celula);
         e.Graphics.DrawRectangle(SystemPens.ControlDark, celula);
-        TextRenderer.DrawText(e.Graphics, coluna.Caption, Font, celula, Color.FromArgb(coluna.HeadForeColor), Formato(coluna));
+        Escrever(e.Graphics, coluna.Caption, celula, Color.FromArgb(coluna.HeadForeColor), coluna.Alignment);
         for (int linha = 0; linha < Rows && celula.Bottom < Height; linha++)
         {
           celula.Offset(0, altura);
           e.Graphics.DrawRectangle(SystemPens.ControlLight, celula);
-          TextRenderer.DrawText(e.Graphics, coluna.CellText(GetBookmark(linha)), Font, celula, ForeColor, Formato(coluna));
+          Escrever(e.Graphics, coluna.CellText(GetBookmark(linha)), celula, ForeColor, coluna.Alignment);
         }
         x += coluna.Width;
       }
     }
 
-    private static TextFormatFlags Formato(Column coluna)
+    private void Escrever(Graphics g, string texto, Rectangle celula, Color cor, Constants_CaptionAlignment alinhamento)
     {
-      TextFormatFlags formato = TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis;
-      switch (coluna.Alignment)
+      using (StringFormat formato = new StringFormat(StringFormatFlags.NoWrap))
+      using (SolidBrush pincel = new SolidBrush(cor))
       {
-        case Constants_CaptionAlignment.ssCaptionAlignmentRight: return formato | TextFormatFlags.Right;
-        case Constants_CaptionAlignment.ssCaptionAlignmentCenter: return formato | TextFormatFlags.HorizontalCenter;
-        default: return formato;
+        formato.LineAlignment = StringAlignment.Center;
+        formato.Trimming = StringTrimming.EllipsisCharacter;
+        formato.Alignment = alinhamento == Constants_CaptionAlignment.ssCaptionAlignmentRight ? StringAlignment.Far
+          : alinhamento == Constants_CaptionAlignment.ssCaptionAlignmentCenter ? StringAlignment.Center : StringAlignment.Near;
+        g.DrawString(texto, Font, pincel, celula, formato);
       }
     }
 
