@@ -43,25 +43,7 @@ namespace Garlavel
 
                 fLinhas = fGrid1.Rows.Count + 1;
 
-                // Identificar as colunas visíveis e ajustar as larguras à página
-                fColunas1.Clear();
-                fColunas2.Clear();
-                foreach (DataGridViewColumn o in fGrid1.Columns)
-                    if (o.Visible)
-                        fColunas1.Add(new Tuple<DataGridViewColumn, float>(o, o.Width));
-
-                if (fGrid2 != null)
-                    foreach (DataGridViewColumn o in fGrid2.Columns)
-                        if (o.Visible)
-                            fColunas2.Add(new Tuple<DataGridViewColumn, float>(o, o.Width));
-
-                float totalWidth = fColunas1.Sum(f => f.Item2);
-                foreach (var col in fColunas1)
-                    col.Item2 = ((float)col.Item1.Width / totalWidth) * fLarguraPagina;
-
-                totalWidth = fColunas2.Sum(f => f.Item2);
-                foreach (var col in fColunas2)
-                    col.Item2 = ((float)col.Item1.Width / totalWidth) * fLarguraPagina;
+                AjustarColunas();
 
                 fLinha = 0;
                 fPaginas = fLinhas / (fLinhasPorPagina - 4);

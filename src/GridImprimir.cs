@@ -104,23 +104,13 @@ namespace Garlavel
             return true;
         }
 
-        private void ImpressaoPDF(string documentName, bool landscape)
+        /// <summary>
+        /// Identifica as colunas visíveis das grids e ajusta as larguras à largura da página
+        /// </summary>
+        private void AjustarColunas()
         {
-            PdfDocument document = new PdfDocument();
-            PdfPage page = document.AddPage();
-            page.Orientation = landscape ? PageOrientation.Landscape : PageOrientation.Portrait;
-            fPagina = 1;
-            xLinhaSeparadora = new XPen(XColors.Black, 0.5);
-            xCurrentG = XGraphics.FromPdfPage(page);
-            xTextFont = new XFont("Times New Roman", 9.5);
-            XSize sizef = xCurrentG.MeasureString("X", xTextFont);
-            DIF_TOP = 0;
-            fLinhaHeight = (float)sizef.Height;
-            fLinhaHeight *= 1.031F;
-            fLarguraPagina = (float)page.Width;
-            fLinhasPorPagina = (int)(((float)(page.Height + page.TrimMargins.Top * 2)) / (fLinhaHeight + 3));
-
-            fLinhas = fGrid1.Rows.Count + 1;
+            fColunas1.Clear();
+            fColunas2.Clear();
 
             // Identificar as colunas visíveis.
             foreach (DataGridViewColumn o in fGrid1.Columns)
@@ -141,7 +131,27 @@ namespace Garlavel
             totalWidth = fColunas2.Sum(f => f.Item2);
             foreach (var col in fColunas2)
                 col.Item2 = ((float)col.Item1.Width / totalWidth) * fLarguraPagina;
+        }
 
+        private void ImpressaoPDF(string documentName, bool landscape)
+        {
+            PdfDocument document = new PdfDocument();
+            PdfPage page = document.AddPage();
+            page.Orientation = landscape ? PageOrientation.Landscape : PageOrientation.Portrait;
+            fPagina = 1;
+            xLinhaSeparadora = new XPen(XColors.Black, 0.5);
+            xCurrentG = XGraphics.FromPdfPage(page);
+            xTextFont = new XFont("Times New Roman", 9.5);
+            XSize sizef = xCurrentG.MeasureString("X", xTextFont);
+            DIF_TOP = 0;
+            fLinhaHeight = (float)sizef.Height;
+            fLinhaHeight *= 1.031F;
+            fLarguraPagina = (float)page.Width;
+            fLinhasPorPagina = (int)(((float)(page.Height + page.TrimMargins.Top * 2)) / (fLinhaHeight + 3));
+
+            fLinhas = fGrid1.Rows.Count + 1;
+
+            AjustarColunas();
 
             fLinha = 0;
             fPaginas = fLinhas / (fLinhasPorPagina - 4);

@@ -9,7 +9,6 @@ namespace Garlavel.Stubs.SqlServer
   using System.Data;
   using System.Globalization;
   using System.Linq;
-  using System.Text;
   using System.Text.RegularExpressions;
   using Mono.Data.Sqlite;
 
@@ -21,21 +20,15 @@ namespace Garlavel.Stubs.SqlServer
   }
 
   /// <summary>
-  /// Uma coluna de resultado, já no tipo que o SQL Server daria.
+  /// Uma coluna de resultado, no tipo que o SQL Server daria (Tamanho -1: MAX).
   /// </summary>
   internal class Coluna
   {
-    public string Nome;
-    public string NomeTipo;
+    public string Nome, NomeTipo, TabelaBase;
     public TipoColuna Tipo;
     public int Tamanho;
-    public byte Precisao;
-    public byte Escala;
-    public bool Nulavel = true;
-    public bool Identidade;
-    public bool Chave;
-    public string TabelaBase;
-    public string ColunaBase;
+    public byte Precisao, Escala;
+    public bool Nulavel = true, Identidade, Chave;
   }
 
   /// <summary>
@@ -67,28 +60,48 @@ namespace Garlavel.Stubs.SqlServer
   {
     #region Private Fields
 
-    private const RegexOptions Opcoes = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
+    private const RegexOptions Ic = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
 
-    private static readonly Regex RxDividir = new Regex(@";|(?=\bSET\s+\w+\s+(?:ON|OFF)\b)", Opcoes);
+    private static readonly Regex RxLexico = new Regex(@"'(?:[^']|'')*'|--[^\n]*|/\*.*?\*/", RegexOptions.Singleline);
+    private static readonly Regex RxDividir = new Regex(@";|(?=\bSET\s+\w+\s+(?:ON|OFF)\b)", Ic);
     private static readonly Regex RxLiteral = new Regex("\x01(\\d+)\x01");
-    private static readonly Regex RxMax = new Regex(@"\(\s*MAX\s*\)", Opcoes);
-    private static readonly Regex RxAgora = new Regex(@"\bGETDATE\s*\(\s*\)", Opcoes);
-    private static readonly Regex RxIdentCurrent = new Regex("\\bIDENT_CURRENT\\s*\\(\\s*(\x01\\d+\x01)\\s*\\)", Opcoes);
-    private static readonly Regex RxIdentity = new Regex(@"\bINT\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)\s*(?:NOT\s+NULL\s+)?PRIMARY\s+KEY", Opcoes);
-    private static readonly Regex RxTop = new Regex(@"^SELECT\s+(DISTINCT\s+)?TOP\s*\(?\s*(\d+)\s*\)?\s*", Opcoes);
-    private static readonly Regex RxCatalogo = new Regex(@"\bINFORMATION_SCHEMA\.(TABLES|COLUMNS)\b", Opcoes);
-    private static readonly Regex RxTexto = new Regex(@"\b(N?VARCHAR|N?CHAR|N?TEXT)\b(\s*\(\s*-?\d+\s*\))?", Opcoes);
-    private static readonly Regex RxData = new Regex(@"\b(SMALLDATETIME|DATETIME2?|DATE)\b(?!\s+TEXT)", Opcoes);
-    private static readonly Regex RxSet = new Regex(@"^SET\s+(\w+)\s+(ON|OFF)$", Opcoes);
-    private static readonly Regex RxAddPk = new Regex(@"^ALTER\s+TABLE\s+(\S+)\s+ADD\s+CONSTRAINT\s+\S+\s+PRIMARY\s+KEY\s*(?:NONCLUSTERED|CLUSTERED)?\s*\((.+)\)$", Opcoes);
-    private static readonly Regex RxAlterColumn = new Regex(@"^ALTER\s+TABLE\s+(\S+)\s+ALTER\s+COLUMN\s+(\S+)\s+(.+?)(\s+(NOT\s+)?NULL)?$", Opcoes);
-    private static readonly Regex RxAdd = new Regex(@"^ALTER\s+TABLE\s+(\S+)\s+ADD\s+(?:COLUMN\s+)?(\S+)\s+(.+)$", Opcoes);
+    private static readonly Regex RxTop = new Regex(@"^SELECT\s+(DISTINCT\s+)?TOP\s*\(?\s*(\d+)\s*\)?\s*", Ic);
+    private static readonly Regex RxCatalogo = new Regex(@"\bINFORMATION_SCHEMA\.(TABLES|COLUMNS)\b", Ic);
+    private static readonly Regex RxTexto = new Regex(@"\b(N?VARCHAR|N?CHAR|N?TEXT)\b(\s*\(\s*-?\d+\s*\))?", Ic);
+    private static readonly Regex RxData = new Regex(@"\b(SMALLDATETIME|DATETIME2?|DATE)\b(?!\s+TEXT)", Ic);
+    private static readonly Regex RxSet = new Regex(@"^SET\s+(\w+)\s+(ON|OFF)$", Ic);
+    private static readonly Regex RxAddPk = new Regex(@"^ALTER\s+TABLE\s+(\S+)\s+ADD\s+CONSTRAINT\s+\S+\s+PRIMARY\s+KEY\s*(?:NONCLUSTERED|CLUSTERED)?\s*\((.+)\)$", Ic);
+    private static readonly Regex RxAlterColumn = new Regex(@"^ALTER\s+TABLE\s+(\S+)\s+ALTER\s+COLUMN\s+(\S+)\s+(.+?)(\s+(NOT\s+)?NULL)?$", Ic);
+    private static readonly Regex RxAdd = new Regex(@"^ALTER\s+TABLE\s+(\S+)\s+ADD\s+(?:COLUMN\s+)?(\S+)\s+(.+)$", Ic);
     private static readonly Regex RxTipo = new Regex(@"^\s*(\w+)\s*(?:\(\s*(-?\d+)\s*(?:,\s*(\d+)\s*)?\))?");
+
+    /// <summary>
+    /// T-SQL trocado antes de ir ao SQLite (sobre o texto com os literais já tirados).
+    /// </summary>
+    private static readonly string[,] Trocas =
+    {
+      { "\\bN(?=\x01)", String.Empty },
+      { @"\(\s*MAX\s*\)", "(-1)" },
+      { @"\bGETDATE\s*\(\s*\)", "strftime('%Y%m%d %H:%M:%S', 'now', 'localtime')" },
+      { "\\bIDENT_CURRENT\\s*\\(\\s*(\x01\\d+\x01)\\s*\\)", "(SELECT seq FROM sqlite_sequence WHERE name = $1 COLLATE NOCASE)" },
+      { @"\bINT\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)\s*(?:NOT\s+NULL\s+)?PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT" }
+    };
+
+    private static readonly Dictionary<string, TipoColuna> Tipos = new Dictionary<string, TipoColuna>(StringComparer.OrdinalIgnoreCase)
+    {
+      { "INT", TipoColuna.Int }, { "INTEGER", TipoColuna.Int }, { "SMALLINT", TipoColuna.Int }, { "TINYINT", TipoColuna.Int },
+      { "BIGINT", TipoColuna.BigInt }, { "LONG", TipoColuna.BigInt }, { "BIT", TipoColuna.Bit },
+      { "FLOAT", TipoColuna.Float }, { "REAL", TipoColuna.Float }, { "DOUBLE", TipoColuna.Float },
+      { "DATETIME", TipoColuna.DataHora }, { "DATETIME2", TipoColuna.DataHora }, { "SMALLDATETIME", TipoColuna.DataHora }, { "DATE", TipoColuna.DataHora },
+      { "MONEY", TipoColuna.Decimal }, { "SMALLMONEY", TipoColuna.Decimal }, { "DECIMAL", TipoColuna.Decimal }, { "NUMERIC", TipoColuna.Decimal },
+      { "NVARCHAR", TipoColuna.Texto }, { "VARCHAR", TipoColuna.Texto }, { "NCHAR", TipoColuna.Texto }, { "CHAR", TipoColuna.Texto },
+      { "NTEXT", TipoColuna.Texto }, { "TEXT", TipoColuna.Texto }
+    };
 
     private static readonly string[] FormatosData =
     {
-      "yyyyMMdd", "yyyyMMdd HH:mm", "yyyyMMdd HH:mm:ss", "yyyyMMdd HH:mm:ss.FFF", "yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss",
-      "yyyy-MM-dd HH:mm:ss.FFF", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-ddTHH:mm:ss.FFF"
+      "yyyyMMdd", "yyyyMMdd HH:mm", "yyyyMMdd HH:mm:ss", "yyyyMMdd HH:mm:ss.FFF", "yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm:ss.FFF",
+      "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-ddTHH:mm:ss.FFF"
     };
 
     private readonly SqliteConnection fConexao;
@@ -114,13 +127,11 @@ namespace Garlavel.Stubs.SqlServer
     #region Methods
 
     /// <summary>
-    /// Cria o arquivo, se faltar, em modo WAL (leitores não esperam por quem escreve; quem escreve espera até 20 s).
+    /// Cria o arquivo, se faltar. Modo WAL: leitores não esperam por quem escreve; quem escreve espera até 20 s.
     /// </summary>
     public static void Preparar(string arquivo)
     {
-      using (SqliteConnection conexao = Conectar(arquivo))
-      {
-      }
+      Conectar(arquivo).Dispose();
     }
 
     /// <summary>
@@ -139,18 +150,22 @@ namespace Garlavel.Stubs.SqlServer
     }
 
     /// <summary>
-    /// Executa o lote até o fim ou até o primeiro erro (em erro). escopo: os SET valem só dentro (sp_executesql).
+    /// Executa o lote até o fim ou até o primeiro erro. escopo: os SET valem só dentro (sp_executesql).
     /// </summary>
     public List<Resultado> ExecutarLote(string sql, IDictionary<string, object> parametros, bool escopo, out ErroSql erro)
     {
-      bool fmtOnly = this.fFmtOnly;
-      bool noBrowseTable = this.fNoBrowseTable;
+      bool fmtOnly = this.fFmtOnly, noBrowseTable = this.fNoBrowseTable;
       List<Resultado> resultados = new List<Resultado>();
       erro = null;
       try
       {
         List<string> literais = new List<string>();
-        foreach (string instrucao in Dividir(sql, literais))
+        string codigo = RxLexico.Replace(sql, m =>
+        {
+          literais.Add(m.Value);
+          return m.Value[0] == '\'' ? "\x01" + (literais.Count - 1) + "\x01" : " ";
+        });
+        foreach (string instrucao in RxDividir.Split(codigo).Select(s => s.Trim()).Where(s => s.Length > 0))
         {
           resultados.Add(this.Executar(instrucao, literais, parametros));
         }
@@ -170,25 +185,17 @@ namespace Garlavel.Stubs.SqlServer
       {
         erro = new ErroSql(245, "Conversion failed: " + e.Message);
       }
-      finally
+      if (escopo)
       {
-        if (escopo)
-        {
-          this.fFmtOnly = fmtOnly;
-          this.fNoBrowseTable = noBrowseTable;
-        }
+        this.fFmtOnly = fmtOnly;
+        this.fNoBrowseTable = noBrowseTable;
       }
       return resultados;
     }
 
-    public void IniciarTransacao()
+    public void Transacao(string comando)
     {
-      this.Executar("BEGIN IMMEDIATE");
-    }
-
-    public void EncerrarTransacao(bool confirmar)
-    {
-      this.Executar(confirmar ? "COMMIT" : "ROLLBACK");
+      this.Executar(comando);
     }
 
     /// <summary>
@@ -196,61 +203,17 @@ namespace Garlavel.Stubs.SqlServer
     /// </summary>
     public void Reiniciar(bool desfazerTransacao)
     {
-      this.fFmtOnly = false;
-      this.fNoBrowseTable = false;
-      if (desfazerTransacao)
+      this.fFmtOnly = this.fNoBrowseTable = false;
+      try
       {
-        try
+        if (desfazerTransacao)
         {
           this.Executar("ROLLBACK");
         }
-        catch (SqliteException)
-        {
-        }
       }
-    }
-
-    /// <summary>
-    /// Troca os literais por marcas \x01n\x01, tira os comentários e divide em ';' e antes de cada SET opção ON|OFF.
-    /// </summary>
-    private static List<string> Dividir(string sql, List<string> literais)
-    {
-      StringBuilder codigo = new StringBuilder();
-      int i = 0;
-      while (i < sql.Length)
+      catch (SqliteException)
       {
-        char c = sql[i];
-        char proximo = i + 1 < sql.Length ? sql[i + 1] : '\0';
-        if (c == '\'')
-        {
-          int fim = i + 1;
-          while (fim < sql.Length && (sql[fim] != '\'' || (fim + 1 < sql.Length && sql[fim + 1] == '\'')))
-          {
-            fim += sql[fim] == '\'' ? 2 : 1;
-          }
-          fim = Math.Min(fim + 1, sql.Length);
-          literais.Add(sql.Substring(i, fim - i));
-          codigo.Append('\x01').Append(literais.Count - 1).Append('\x01');
-          i = fim;
-        }
-        else if (c == '-' && proximo == '-')
-        {
-          int fim = sql.IndexOf('\n', i);
-          i = fim < 0 ? sql.Length : fim;
-        }
-        else if (c == '/' && proximo == '*')
-        {
-          int fim = sql.IndexOf("*/", i + 2, StringComparison.Ordinal);
-          i = fim < 0 ? sql.Length : fim + 2;
-          codigo.Append(' ');
-        }
-        else
-        {
-          codigo.Append(c);
-          i++;
-        }
       }
-      return RxDividir.Split(codigo.ToString()).Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
     }
 
     private static string Restaurar(string sql, List<string> literais)
@@ -268,12 +231,7 @@ namespace Garlavel.Stubs.SqlServer
 
     private static string Nome(string nome)
     {
-      nome = nome.Trim();
-      if (nome.StartsWith("dbo.", StringComparison.OrdinalIgnoreCase) || nome.StartsWith("[dbo].", StringComparison.OrdinalIgnoreCase))
-      {
-        nome = nome.Substring(nome.IndexOf('.') + 1);
-      }
-      return nome.Trim('[', ']', '"');
+      return Regex.Replace(nome.Trim(), @"^\[?dbo\]?\.", String.Empty, Ic).Trim('[', ']', '"');
     }
 
     private static string Aspas(string nome)
@@ -283,10 +241,11 @@ namespace Garlavel.Stubs.SqlServer
 
     private Resultado Executar(string instrucao, List<string> literais, IDictionary<string, object> parametros)
     {
-      string sql = RxMax.Replace(Regex.Replace(instrucao, "\\bN(?=\x01)", String.Empty), "(-1)");
-      sql = RxAgora.Replace(sql, "strftime('%Y%m%d %H:%M:%S', 'now', 'localtime')");
-      sql = RxIdentCurrent.Replace(sql, "(SELECT seq FROM sqlite_sequence WHERE name = $1 COLLATE NOCASE)");
-      sql = RxIdentity.Replace(sql, "INTEGER PRIMARY KEY AUTOINCREMENT");
+      string sql = instrucao;
+      for (int i = 0; i < Trocas.GetLength(0); i++)
+      {
+        sql = Regex.Replace(sql, Trocas[i, 0], Trocas[i, 1], Ic);
+      }
       Match top = RxTop.Match(sql);
       if (top.Success)
       {
@@ -296,16 +255,10 @@ namespace Garlavel.Stubs.SqlServer
       if (verbo == "SET")
       {
         Match set = RxSet.Match(sql);
-        bool ligado = set.Success && set.Groups[2].Value.ToUpperInvariant() == "ON";
-        switch (set.Groups[1].Value.ToUpperInvariant())
-        {
-          case "FMTONLY":
-            this.fFmtOnly = ligado;
-            break;
-          case "NO_BROWSETABLE":
-            this.fNoBrowseTable = ligado;
-            break;
-        }
+        bool ligado = set.Groups[2].Value.ToUpperInvariant() == "ON";
+        string opcao = set.Groups[1].Value.ToUpperInvariant();
+        this.fFmtOnly = opcao == "FMTONLY" ? ligado : this.fFmtOnly;
+        this.fNoBrowseTable = opcao == "NO_BROWSETABLE" ? ligado : this.fNoBrowseTable;
         return new Resultado();
       }
       if (verbo == "SELECT" || verbo == "WITH")
@@ -326,12 +279,8 @@ namespace Garlavel.Stubs.SqlServer
         this.Alterar(sql, literais);
         return new Resultado();
       }
-      if (verbo == "CREATE")
-      {
-        sql = TipoDdl(sql);
-      }
       long afetados;
-      using (SqliteCommand comando = this.Comando(Restaurar(sql, literais), parametros))
+      using (SqliteCommand comando = this.Comando(Restaurar(verbo == "CREATE" ? TipoDdl(sql) : sql, literais), parametros))
       {
         afetados = comando.ExecuteNonQuery();
       }
@@ -347,31 +296,27 @@ namespace Garlavel.Stubs.SqlServer
       }
     }
 
+    /// <summary>
+    /// Comando com os parâmetros no formato dos literais do DbSql (datas 'yyyyMMdd[ HH:mm:ss]', booleanos 1/0).
+    /// </summary>
     private SqliteCommand Comando(string sql, IDictionary<string, object> parametros)
     {
       SqliteCommand comando = this.fConexao.CreateCommand();
       comando.CommandText = sql;
       comando.CommandTimeout = 20;
-      if (parametros != null)
+      foreach (KeyValuePair<string, object> parametro in parametros ?? new Dictionary<string, object>())
       {
-        foreach (KeyValuePair<string, object> parametro in parametros)
+        object valor = parametro.Value ?? DBNull.Value;
+        if (valor is DateTime)
         {
-          object valor = parametro.Value ?? DBNull.Value;
-          if (valor is DateTime)
-          {
-            DateTime data = (DateTime)valor;
-            valor = data.ToString(data.TimeOfDay.Ticks == 0 ? "yyyyMMdd" : "yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
-          }
-          else if (valor is bool)
-          {
-            valor = (bool)valor ? 1L : 0L;
-          }
-          else if (valor is decimal)
-          {
-            valor = (double)(decimal)valor;
-          }
-          comando.Parameters.Add(new SqliteParameter(parametro.Key, valor));
+          DateTime data = (DateTime)valor;
+          valor = data.ToString(data.TimeOfDay.Ticks == 0 ? "yyyyMMdd" : "yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
         }
+        else if (valor is bool || valor is decimal)
+        {
+          valor = valor is bool ? (object)((bool)valor ? 1 : 0) : (double)(decimal)valor;
+        }
+        comando.Parameters.Add(new SqliteParameter(parametro.Key, valor));
       }
       return comando;
     }
@@ -386,66 +331,20 @@ namespace Garlavel.Stubs.SqlServer
     private static Coluna Mapear(string declarado)
     {
       Match m = RxTipo.Match(declarado ?? String.Empty);
-      string tipo = m.Groups[1].Value.ToUpperInvariant();
-      int tamanho = m.Groups[2].Success ? Int32.Parse(m.Groups[2].Value) : -2;
-      Coluna coluna = new Coluna { NomeTipo = tipo.ToLowerInvariant() };
-      switch (tipo)
+      string nome = m.Groups[1].Value.ToLowerInvariant();
+      int tamanho = m.Groups[2].Success ? Int32.Parse(m.Groups[2].Value) : 0;
+      TipoColuna tipo;
+      Tipos.TryGetValue(nome, out tipo);
+      Coluna coluna = new Coluna { Tipo = tipo, NomeTipo = new[] { nome, "int", "bigint", nome, "float", nome, "datetime", nome }[(int)tipo] };
+      if (tipo == TipoColuna.Texto)
       {
-        case "INT":
-        case "INTEGER":
-        case "SMALLINT":
-        case "TINYINT":
-          coluna.Tipo = TipoColuna.Int;
-          coluna.NomeTipo = "int";
-          coluna.Precisao = 10;
-          break;
-        case "BIGINT":
-        case "LONG":
-          coluna.Tipo = TipoColuna.BigInt;
-          coluna.NomeTipo = "bigint";
-          coluna.Precisao = 19;
-          break;
-        case "BIT":
-          coluna.Tipo = TipoColuna.Bit;
-          break;
-        case "FLOAT":
-        case "REAL":
-        case "DOUBLE":
-          coluna.Tipo = TipoColuna.Float;
-          coluna.NomeTipo = "float";
-          coluna.Precisao = 53;
-          break;
-        case "DATETIME":
-        case "DATETIME2":
-        case "SMALLDATETIME":
-        case "DATE":
-          coluna.Tipo = TipoColuna.DataHora;
-          coluna.NomeTipo = "datetime";
-          break;
-        case "MONEY":
-        case "SMALLMONEY":
-          coluna.Tipo = TipoColuna.Decimal;
-          coluna.Precisao = 19;
-          coluna.Escala = 4;
-          break;
-        case "DECIMAL":
-        case "NUMERIC":
-          coluna.Tipo = TipoColuna.Decimal;
-          coluna.Precisao = (byte)(tamanho > 0 ? Math.Min(tamanho, 38) : 18);
-          coluna.Escala = (byte)(m.Groups[3].Success ? Int32.Parse(m.Groups[3].Value) : 0);
-          break;
-        case "NVARCHAR":
-        case "VARCHAR":
-        case "NCHAR":
-        case "CHAR":
-          coluna.Tipo = TipoColuna.Texto;
-          coluna.Tamanho = tamanho == -2 ? 4000 : tamanho;
-          break;
-        case "NTEXT":
-        case "TEXT":
-          coluna.Tipo = TipoColuna.Texto;
-          coluna.Tamanho = -1;
-          break;
+        coluna.Tamanho = nome.EndsWith("text") ? -1 : m.Groups[2].Success ? tamanho : 4000;
+      }
+      else if (tipo == TipoColuna.Decimal)
+      {
+        bool money = nome.EndsWith("money");
+        coluna.Precisao = (byte)(money ? 19 : m.Groups[2].Success ? Math.Min(tamanho, 38) : 18);
+        coluna.Escala = (byte)(money ? 4 : m.Groups[3].Success ? Int32.Parse(m.Groups[3].Value) : 0);
       }
       return coluna;
     }
@@ -465,7 +364,6 @@ namespace Garlavel.Stubs.SqlServer
           if (coluna.Tipo != TipoColuna.Indefinido && !String.IsNullOrEmpty(linha["BaseTableName"] as string))
           {
             coluna.TabelaBase = (string)linha["BaseTableName"];
-            coluna.ColunaBase = linha["BaseColumnName"] as string;
             coluna.Nulavel = !Equals(linha["AllowDBNull"], false);
             coluna.Chave = Equals(linha["IsKey"], true);
             coluna.Identidade = Equals(linha["IsAutoIncrement"], true);
@@ -510,13 +408,10 @@ namespace Garlavel.Stubs.SqlServer
         coluna.Tipo = TipoColuna.Texto;
         coluna.Tamanho = valores.Any(v => Convert.ToString(v, CultureInfo.InvariantCulture).Length > 4000) ? -1 : 4000;
       }
-      else if (valores.Any(v => v is double))
-      {
-        coluna.Tipo = TipoColuna.Float;
-      }
       else
       {
-        coluna.Tipo = valores.All(v => (long)v >= Int32.MinValue && (long)v <= Int32.MaxValue) ? TipoColuna.Int : TipoColuna.BigInt;
+        coluna.Tipo = valores.Any(v => v is double) ? TipoColuna.Float :
+          valores.All(v => (long)v >= Int32.MinValue && (long)v <= Int32.MaxValue) ? TipoColuna.Int : TipoColuna.BigInt;
       }
     }
 
@@ -524,6 +419,7 @@ namespace Garlavel.Stubs.SqlServer
     {
       CultureInfo inv = CultureInfo.InvariantCulture;
       string texto = valor as string;
+      DateTime data;
       switch (coluna.Tipo)
       {
         case TipoColuna.Int:
@@ -531,22 +427,21 @@ namespace Garlavel.Stubs.SqlServer
         case TipoColuna.BigInt:
           return Convert.ToInt64(valor, inv);
         case TipoColuna.Bit:
-          return valor is bool ? valor : texto != null ? texto == "1" || texto.Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToDouble(valor, inv) != 0;
+          return valor is bool ? valor : Convert.ToDouble(valor, inv) != 0;
         case TipoColuna.Float:
           return Convert.ToDouble(valor, inv);
         case TipoColuna.Decimal:
           return Math.Round(Convert.ToDecimal(valor, inv), coluna.Escala, MidpointRounding.AwayFromZero);
         case TipoColuna.DataHora:
-          DateTime data;
           if (valor is DateTime)
           {
             return valor;
           }
-          if (!DateTime.TryParseExact(Convert.ToString(valor, inv), FormatosData, inv, DateTimeStyles.None, out data))
+          if (DateTime.TryParseExact(texto, FormatosData, inv, DateTimeStyles.None, out data))
           {
-            throw new ErroSql(241, "Conversion failed when converting date and/or time from character string.");
+            return data;
           }
-          return data;
+          throw new ErroSql(241, "Conversion failed when converting date and/or time from character string.");
         default:
           return texto ?? Convert.ToString(valor, inv);
       }
@@ -557,14 +452,13 @@ namespace Garlavel.Stubs.SqlServer
     /// </summary>
     private void AtualizarCatalogo()
     {
-      const string Nome128 = " NVARCHAR(128) COLLATE NOCASE";
-      this.Executar("CREATE TEMP TABLE IF NOT EXISTS information_schema_tables (TABLE_CATALOG" + Nome128 + ", TABLE_SCHEMA" + Nome128 +
-        ", TABLE_NAME" + Nome128 + ", TABLE_TYPE VARCHAR(10))");
-      this.Executar("CREATE TEMP TABLE IF NOT EXISTS information_schema_columns (TABLE_CATALOG" + Nome128 + ", TABLE_SCHEMA" + Nome128 +
-        ", TABLE_NAME" + Nome128 + ", COLUMN_NAME" + Nome128 + ", ORDINAL_POSITION INT, COLUMN_DEFAULT NVARCHAR(4000), IS_NULLABLE VARCHAR(3), " +
-        "DATA_TYPE NVARCHAR(128), CHARACTER_MAXIMUM_LENGTH INT, CHARACTER_OCTET_LENGTH INT, NUMERIC_PRECISION INT, NUMERIC_PRECISION_RADIX INT, " +
-        "NUMERIC_SCALE INT, DATETIME_PRECISION INT, CHARACTER_SET_CATALOG NVARCHAR(128), CHARACTER_SET_SCHEMA NVARCHAR(128), " +
-        "CHARACTER_SET_NAME NVARCHAR(128), COLLATION_CATALOG NVARCHAR(128))");
+      const string N = " NVARCHAR(128) COLLATE NOCASE, ";
+      this.Executar("CREATE TEMP TABLE IF NOT EXISTS information_schema_tables (TABLE_CATALOG" + N + "TABLE_SCHEMA" + N + "TABLE_NAME" + N + "TABLE_TYPE VARCHAR(10))");
+      this.Executar("CREATE TEMP TABLE IF NOT EXISTS information_schema_columns (TABLE_CATALOG" + N + "TABLE_SCHEMA" + N + "TABLE_NAME" + N +
+        "COLUMN_NAME" + N + "ORDINAL_POSITION INT, COLUMN_DEFAULT NVARCHAR(4000), IS_NULLABLE VARCHAR(3), DATA_TYPE NVARCHAR(128), " +
+        "CHARACTER_MAXIMUM_LENGTH INT, CHARACTER_OCTET_LENGTH INT, NUMERIC_PRECISION INT, NUMERIC_PRECISION_RADIX INT, NUMERIC_SCALE INT, " +
+        "DATETIME_PRECISION INT, CHARACTER_SET_CATALOG NVARCHAR(128), CHARACTER_SET_SCHEMA NVARCHAR(128), CHARACTER_SET_NAME NVARCHAR(128), " +
+        "COLLATION_CATALOG NVARCHAR(128))");
       this.Executar("DELETE FROM temp.information_schema_tables");
       this.Executar("DELETE FROM temp.information_schema_columns");
       foreach (string tabela in this.Tabelas())
@@ -574,22 +468,18 @@ namespace Garlavel.Stubs.SqlServer
         foreach (ColunaTabela campo in this.ColunasDe(tabela))
         {
           Coluna c = Mapear(campo.Tipo);
-          bool texto = c.Tipo == TipoColuna.Texto;
-          bool numero = c.Tipo == TipoColuna.Int || c.Tipo == TipoColuna.BigInt || c.Tipo == TipoColuna.Float || c.Tipo == TipoColuna.Decimal;
-          this.Inserir("information_schema_columns", this.fCatalogo, "dbo", tabela, campo.Nome, ++ordem, campo.Padrao,
-            campo.NaoNulo || campo.AutoInc ? "NO" : "YES", c.NomeTipo, texto ? (object)c.Tamanho : null,
-            texto ? (object)(c.Tamanho > 0 && c.NomeTipo.StartsWith("n") ? 2 * c.Tamanho : c.Tamanho) : null,
-            numero ? (object)c.Precisao : null, numero ? (object)(c.Tipo == TipoColuna.Float ? 2 : 10) : null,
-            numero && c.Tipo != TipoColuna.Float ? (object)c.Escala : null, c.Tipo == TipoColuna.DataHora ? (object)3 : null,
-            null, null, null, null);
+          object tamanho = c.Tipo == TipoColuna.Texto ? (object)c.Tamanho : null;
+          object octetos = c.Tamanho > 0 && c.NomeTipo.StartsWith("n") ? (object)(2 * c.Tamanho) : tamanho;
+          bool numero = c.Tipo == TipoColuna.Decimal;
+          this.Inserir("information_schema_columns", this.fCatalogo, "dbo", tabela, campo.Nome, ++ordem, campo.Padrao, campo.NaoNulo || campo.AutoInc ? "NO" : "YES",
+            c.NomeTipo, tamanho, octetos, numero ? (object)c.Precisao : null, numero ? (object)10 : null, numero ? (object)c.Escala : null, null, null, null, null, null);
         }
       }
     }
 
     private void Inserir(string tabela, params object[] valores)
     {
-      string marcas = String.Join(", ", valores.Select((v, i) => "@p" + i).ToArray());
-      using (SqliteCommand comando = this.Comando("INSERT INTO temp." + tabela + " VALUES (" + marcas + ")", null))
+      using (SqliteCommand comando = this.Comando("INSERT INTO temp." + tabela + " VALUES (" + String.Join(", ", valores.Select((v, i) => "@p" + i).ToArray()) + ")", null))
       {
         for (int i = 0; i < valores.Length; i++)
         {
@@ -601,16 +491,21 @@ namespace Garlavel.Stubs.SqlServer
 
     private List<string> Tabelas()
     {
-      List<string> tabelas = new List<string>();
-      using (SqliteCommand comando = this.Comando("SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%' ORDER BY name", null))
+      return this.Ler("SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%' ORDER BY name", null);
+    }
+
+    private List<string> Ler(string sql, string tabela)
+    {
+      List<string> valores = new List<string>();
+      using (SqliteCommand comando = this.Comando(sql, new Dictionary<string, object> { { "@t", tabela } }))
       using (SqliteDataReader leitor = comando.ExecuteReader())
       {
         while (leitor.Read())
         {
-          tabelas.Add(leitor.GetString(0));
+          valores.Add(leitor.GetString(0));
         }
       }
-      return tabelas;
+      return valores;
     }
 
     #endregion
@@ -619,22 +514,15 @@ namespace Garlavel.Stubs.SqlServer
 
     private class ColunaTabela
     {
-      public string Nome;
-      public string Tipo;
-      public bool NaoNulo;
-      public string Padrao;
+      public string Nome, Tipo, Padrao;
+      public bool NaoNulo, AutoInc;
       public int Chave;
-      public bool AutoInc;
     }
 
     private List<ColunaTabela> ColunasDe(string tabela)
     {
-      string criacao;
-      using (SqliteCommand comando = this.Comando("SELECT sql FROM sqlite_master WHERE type = 'table' AND name = @t", null))
-      {
-        comando.Parameters.Add(new SqliteParameter("@t", tabela));
-        criacao = Convert.ToString(comando.ExecuteScalar());
-      }
+      bool autoIncremento = this.Ler("SELECT sql FROM sqlite_master WHERE type = 'table' AND name = @t", tabela)
+        .Any(s => s.IndexOf("AUTOINCREMENT", StringComparison.OrdinalIgnoreCase) >= 0);
       List<ColunaTabela> colunas = new List<ColunaTabela>();
       using (SqliteCommand comando = this.Comando("PRAGMA table_info(" + Aspas(tabela) + ")", null))
       using (SqliteDataReader leitor = comando.ExecuteReader())
@@ -643,14 +531,10 @@ namespace Garlavel.Stubs.SqlServer
         {
           ColunaTabela coluna = new ColunaTabela
           {
-            Nome = Convert.ToString(leitor["name"]),
-            Tipo = Convert.ToString(leitor["type"]),
-            NaoNulo = Convert.ToInt32(leitor["notnull"]) != 0,
-            Padrao = leitor["dflt_value"] as string,
-            Chave = Convert.ToInt32(leitor["pk"])
+            Nome = Convert.ToString(leitor["name"]), Tipo = Convert.ToString(leitor["type"]), NaoNulo = Convert.ToInt32(leitor["notnull"]) != 0,
+            Padrao = leitor["dflt_value"] as string, Chave = Convert.ToInt32(leitor["pk"])
           };
-          coluna.AutoInc = coluna.Chave == 1 && coluna.Tipo.ToUpperInvariant() == "INTEGER" &&
-            criacao.IndexOf("AUTOINCREMENT", StringComparison.OrdinalIgnoreCase) >= 0;
+          coluna.AutoInc = autoIncremento && coluna.Chave == 1 && coluna.Tipo.ToUpperInvariant() == "INTEGER";
           colunas.Add(coluna);
         }
       }
@@ -666,37 +550,35 @@ namespace Garlavel.Stubs.SqlServer
       if (m.Success)
       {
         string[] nomes = m.Groups[2].Value.Split(',').Select(Nome).ToArray();
-        this.Reconstruir(Nome(m.Groups[1].Value), colunas =>
+        this.Reconstruir(Nome(m.Groups[1].Value), true, colunas =>
         {
           for (int i = 0; i < nomes.Length; i++)
           {
             Achar(colunas, nomes[i]).Chave = i + 1;
           }
-        }, true);
+        });
         return;
       }
       m = RxAlterColumn.Match(sql);
       if (m.Success)
       {
-        this.Reconstruir(Nome(m.Groups[1].Value), colunas =>
+        this.Reconstruir(Nome(m.Groups[1].Value), false, colunas =>
         {
           ColunaTabela coluna = Achar(colunas, Nome(m.Groups[2].Value));
           coluna.Tipo = m.Groups[3].Value;
           coluna.NaoNulo = m.Groups[5].Success;
-        }, false);
+        });
         return;
       }
       m = RxAdd.Match(sql);
-      if (m.Success && Regex.IsMatch(m.Groups[3].Value, @"\bPRIMARY\s+KEY\b", Opcoes))
+      if (m.Success && Regex.IsMatch(m.Groups[3].Value, @"\bPRIMARY\s+KEY\b", Ic))
       {
         ColunaTabela nova = new ColunaTabela
         {
-          Nome = Nome(m.Groups[2].Value),
-          Tipo = Regex.Replace(m.Groups[3].Value, @"\s*\b(PRIMARY\s+KEY|AUTOINCREMENT|NOT\s+NULL|NULL)\b", String.Empty, Opcoes).Trim(),
-          Chave = 1,
-          AutoInc = m.Groups[3].Value.IndexOf("AUTOINCREMENT", StringComparison.OrdinalIgnoreCase) >= 0
+          Nome = Nome(m.Groups[2].Value), Chave = 1, AutoInc = Regex.IsMatch(m.Groups[3].Value, @"\bAUTOINCREMENT\b", Ic),
+          Tipo = Regex.Replace(m.Groups[3].Value, @"\s*\b(PRIMARY\s+KEY|AUTOINCREMENT|NOT\s+NULL|NULL)\b", String.Empty, Ic).Trim()
         };
-        this.Reconstruir(Nome(m.Groups[1].Value), colunas => colunas.Add(nova), true);
+        this.Reconstruir(Nome(m.Groups[1].Value), true, colunas => colunas.Add(nova));
         return;
       }
       this.Executar(Restaurar(TipoDdl(sql), literais));
@@ -715,7 +597,7 @@ namespace Garlavel.Stubs.SqlServer
     /// <summary>
     /// Refaz a tabela com as colunas mudadas, copiando as linhas e os índices.
     /// </summary>
-    private void Reconstruir(string tabela, Action<List<ColunaTabela>> mudar, bool novaChave)
+    private void Reconstruir(string tabela, bool novaChave, Action<List<ColunaTabela>> mudar)
     {
       string nome = this.Tabelas().FirstOrDefault(t => String.Equals(t, tabela, StringComparison.OrdinalIgnoreCase));
       if (nome == null)
@@ -729,26 +611,14 @@ namespace Garlavel.Stubs.SqlServer
       }
       string antigas = String.Join(", ", colunas.Select(c => Aspas(c.Nome)).ToArray());
       mudar(colunas);
-      List<string> definicoes = colunas.Select(c => Aspas(c.Nome) + " " + TipoDdl(c.Tipo) +
-        (c.AutoInc ? " PRIMARY KEY AUTOINCREMENT" : c.NaoNulo ? " NOT NULL" : String.Empty) +
+      List<string> definicoes = colunas.Select(c => Aspas(c.Nome) + " " + TipoDdl(c.Tipo) + (c.AutoInc ? " PRIMARY KEY AUTOINCREMENT" : c.NaoNulo ? " NOT NULL" : String.Empty) +
         (c.Padrao != null ? " DEFAULT " + c.Padrao : String.Empty)).ToList();
       string[] chaves = colunas.Where(c => c.Chave > 0 && !c.AutoInc).OrderBy(c => c.Chave).Select(c => Aspas(c.Nome)).ToArray();
       if (chaves.Length > 0)
       {
         definicoes.Add("PRIMARY KEY (" + String.Join(", ", chaves) + ")");
       }
-      List<string> indices = new List<string>();
-      using (SqliteCommand comando = this.Comando("SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = @t AND sql IS NOT NULL", null))
-      {
-        comando.Parameters.Add(new SqliteParameter("@t", nome));
-        using (SqliteDataReader leitor = comando.ExecuteReader())
-        {
-          while (leitor.Read())
-          {
-            indices.Add(leitor.GetString(0));
-          }
-        }
-      }
+      List<string> indices = this.Ler("SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = @t AND sql IS NOT NULL", nome);
       string temporaria = Aspas(nome + "__novo");
       this.Executar("SAVEPOINT reconstruir");
       try

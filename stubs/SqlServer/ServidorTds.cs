@@ -148,11 +148,11 @@ namespace Garlavel.Stubs.SqlServer
           return;
         }
         SessaoTds sessao = new SessaoTds(this, cliente, spid++);
+        sessao.Iniciar();
         lock (this.fSessoes)
         {
           this.fSessoes.Add(sessao);
         }
-        sessao.Iniciar();
       }
     }
 

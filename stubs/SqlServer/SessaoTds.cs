@@ -25,11 +25,22 @@ namespace Garlavel.Stubs.SqlServer
 
     private static readonly DateTime Base1900 = new DateTime(1900, 1, 1);
 
+    /// <summary>
+    /// Por TipoColuna (Int, BigInt, Bit, Float, Decimal, DataHora): o tipo de tamanho fixo (coluna NOT NULL), o anulável e o tamanho.
+    /// </summary>
+    private static readonly byte[] TipoFixo = { 0, 0x38, 0x7F, 0x32, 0x3E, 0, 0x3D };
+
+    private static readonly byte[] TipoNulavel = { 0, 0x26, 0x26, 0x68, 0x6D, 0, 0x6F };
+
+    private static readonly byte[] Tamanho = { 0, 4, 8, 1, 8, 0, 8 };
+
     private readonly ServidorTds fServidor;
 
     private readonly TcpClient fCliente;
 
     private readonly Stream fFluxo;
+
+    private readonly BinaryReader fLeitor;
 
     private readonly int fSpid;
 
@@ -59,6 +70,7 @@ namespace Garlavel.Stubs.SqlServer
       this.fCliente = cliente;
       this.fCliente.NoDelay = true;
       this.fFluxo = cliente.GetStream();
+      this.fLeitor = new BinaryReader(this.fFluxo);
       this.fSpid = spid;
       this.fEscritor = new BinaryWriter(this.fSaida, Encoding.Unicode);
     }
@@ -123,14 +135,12 @@ namespace Garlavel.Stubs.SqlServer
           this.fTamanhoPacote = this.fTamanhoNegociado;
         }
       }
-      catch (IOException)
+      catch (Exception e)
       {
-      }
-      catch (ObjectDisposedException)
-      {
-      }
-      catch (SocketException)
-      {
+        if (!(e is IOException || e is ObjectDisposedException || e is SocketException))
+        {
+          Console.Error.WriteLine("ServidorTds: " + e);
+        }
       }
       finally
       {
@@ -149,46 +159,21 @@ namespace Garlavel.Stubs.SqlServer
     private byte[] LerMensagem(out byte tipo, out byte status)
     {
       MemoryStream mensagem = new MemoryStream();
-      tipo = 0;
-      status = 0;
-      byte[] cabecalho = new byte[8];
-      for (int pacote = 0; ; pacote++)
+      byte[] cabecalho = this.fLeitor.ReadBytes(8);
+      tipo = cabecalho.Length == 8 ? cabecalho[0] : (byte)0;
+      status = cabecalho.Length == 8 ? cabecalho[1] : (byte)0;
+      while (cabecalho.Length == 8)
       {
-        if (!this.LerExato(cabecalho, 8))
-        {
-          return null;
-        }
-        byte[] corpo = new byte[((cabecalho[2] << 8) | cabecalho[3]) - 8];
-        if (!this.LerExato(corpo, corpo.Length))
-        {
-          return null;
-        }
-        if (pacote == 0)
-        {
-          tipo = cabecalho[0];
-          status = cabecalho[1];
-        }
+        int tamanho = ((cabecalho[2] << 8) | cabecalho[3]) - 8;
+        byte[] corpo = this.fLeitor.ReadBytes(tamanho);
         mensagem.Write(corpo, 0, corpo.Length);
-        if ((cabecalho[1] & 0x01) != 0)
+        if (corpo.Length < tamanho || (cabecalho[1] & 0x01) != 0)
         {
-          return mensagem.ToArray();
+          return corpo.Length < tamanho ? null : mensagem.ToArray();
         }
+        cabecalho = this.fLeitor.ReadBytes(8);
       }
-    }
-
-    private bool LerExato(byte[] buffer, int quantidade)
-    {
-      int lidos = 0;
-      while (lidos < quantidade)
-      {
-        int n = this.fFluxo.Read(buffer, lidos, quantidade - lidos);
-        if (n <= 0)
-        {
-          return false;
-        }
-        lidos += n;
-      }
-      return true;
+      return null;
     }
 
     /// <summary>
@@ -269,13 +254,13 @@ namespace Garlavel.Stubs.SqlServer
         byte[] id = BitConverter.GetBytes(this.fTransacao);
         if (tipo == 5)
         {
-          this.fBanco.IniciarTransacao();
+          this.fBanco.Transacao("BEGIN IMMEDIATE");
           this.fTransacao = this.fServidor.NovaTransacao();
           this.EnvChange(8, BitConverter.GetBytes(this.fTransacao), new byte[0]);
         }
         else if (tipo == 7 || tipo == 8)
         {
-          this.fBanco.EncerrarTransacao(tipo == 7);
+          this.fBanco.Transacao(tipo == 7 ? "COMMIT" : "ROLLBACK");
           this.fTransacao = 0;
           this.EnvChange((byte)(tipo == 7 ? 9 : 10), new byte[0], id);
         }
@@ -325,83 +310,55 @@ namespace Garlavel.Stubs.SqlServer
       this.ExecutarSql(Convert.ToString(valores[0].Value), valores.Skip(2).ToDictionary(p => p.Key, p => p.Value), true);
     }
 
+    /// <summary>
+    /// Os tipos que o SqlClient dá aos valores .NET: int/long, bool, double, DateTime, decimal, string.
+    /// </summary>
     private static object LerParametro(BinaryReader leitor)
     {
       byte tipo = leitor.ReadByte();
-      switch (tipo)
+      if (tipo == 0xE7 || tipo == 0xEF)
       {
+        int maximo = leitor.ReadUInt16();
+        leitor.ReadBytes(5);
+        if (maximo != 0xFFFF)
+        {
+          int n = leitor.ReadUInt16();
+          return n == 0xFFFF ? null : Encoding.Unicode.GetString(leitor.ReadBytes(n));
+        }
+        if (leitor.ReadUInt64() == UInt64.MaxValue)
+        {
+          return null;
+        }
+        MemoryStream texto = new MemoryStream();
+        for (uint parte = leitor.ReadUInt32(); parte != 0; parte = leitor.ReadUInt32())
+        {
+          texto.Write(leitor.ReadBytes((int)parte), 0, (int)parte);
+        }
+        return Encoding.Unicode.GetString(texto.ToArray());
+      }
+      if (tipo != 0x26 && tipo != 0x68 && tipo != 0x6D && tipo != 0x6F && tipo != 0x6A && tipo != 0x6C)
+      {
+        throw new ErroSql(8016, "Parameter type 0x" + tipo.ToString("X2") + " is not supported by this stand-in.");
+      }
+      leitor.ReadByte();
+      byte escala = tipo == 0x6A || tipo == 0x6C ? leitor.ReadBytes(2)[1] : (byte)0;
+      byte[] b = new byte[32];
+      int tamanho = leitor.ReadByte();
+      leitor.ReadBytes(tamanho).CopyTo(b, 0);
+      switch (tamanho == 0 ? 0 : tipo)
+      {
+        case 0:
+          return null;
         case 0x26:
+          return tamanho == 1 ? b[0] : tamanho == 2 ? BitConverter.ToInt16(b, 0) : tamanho == 4 ? BitConverter.ToInt32(b, 0) : BitConverter.ToInt64(b, 0);
         case 0x68:
+          return b[0] != 0;
         case 0x6D:
-        case 0x6E:
+          return tamanho == 4 ? BitConverter.ToSingle(b, 0) : BitConverter.ToDouble(b, 0);
         case 0x6F:
-          {
-            leitor.ReadByte();
-            int n = leitor.ReadByte();
-            byte[] b = leitor.ReadBytes(n);
-            if (n == 0)
-            {
-              return null;
-            }
-            switch (tipo)
-            {
-              case 0x26:
-                return n == 1 ? b[0] : n == 2 ? BitConverter.ToInt16(b, 0) : n == 4 ? BitConverter.ToInt32(b, 0) : BitConverter.ToInt64(b, 0);
-              case 0x68:
-                return b[0] != 0;
-              case 0x6D:
-                return n == 4 ? BitConverter.ToSingle(b, 0) : BitConverter.ToDouble(b, 0);
-              case 0x6E:
-                return (n == 4 ? BitConverter.ToInt32(b, 0) : ((long)BitConverter.ToInt32(b, 0) << 32) | BitConverter.ToUInt32(b, 4)) / 10000m;
-              default:
-                return n == 4 ? Base1900.AddDays(BitConverter.ToUInt16(b, 0)).AddMinutes(BitConverter.ToUInt16(b, 2)) :
-                  Base1900.AddDays(BitConverter.ToInt32(b, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) / 0.3));
-            }
-          }
-        case 0x6A:
-        case 0x6C:
-          {
-            leitor.ReadBytes(2);
-            byte escala = leitor.ReadByte();
-            int n = leitor.ReadByte();
-            if (n == 0)
-            {
-              return null;
-            }
-            bool positivo = leitor.ReadByte() != 0;
-            byte[] b = new byte[16];
-            leitor.ReadBytes(n - 1).CopyTo(b, 0);
-            return new decimal(BitConverter.ToInt32(b, 0), BitConverter.ToInt32(b, 4), BitConverter.ToInt32(b, 8), !positivo, escala);
-          }
-        case 0xE7:
-        case 0xEF:
-          {
-            int maximo = leitor.ReadUInt16();
-            leitor.ReadBytes(5);
-            if (maximo != 0xFFFF)
-            {
-              int n = leitor.ReadUInt16();
-              return n == 0xFFFF ? null : Encoding.Unicode.GetString(leitor.ReadBytes(n));
-            }
-            if (leitor.ReadUInt64() == UInt64.MaxValue)
-            {
-              return null;
-            }
-            MemoryStream texto = new MemoryStream();
-            for (uint parte = leitor.ReadUInt32(); parte != 0; parte = leitor.ReadUInt32())
-            {
-              texto.Write(leitor.ReadBytes((int)parte), 0, (int)parte);
-            }
-            return Encoding.Unicode.GetString(texto.ToArray());
-          }
-        case 0x63:
-          {
-            leitor.ReadBytes(9);
-            int n = leitor.ReadInt32();
-            return n < 0 ? null : Encoding.Unicode.GetString(leitor.ReadBytes(n));
-          }
+          return Base1900.AddDays(BitConverter.ToInt32(b, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) / 0.3));
         default:
-          throw new ErroSql(8016, "Parameter type 0x" + tipo.ToString("X2") + " is not supported by this stand-in.");
+          return new decimal(BitConverter.ToInt32(b, 1), BitConverter.ToInt32(b, 5), BitConverter.ToInt32(b, 9), b[0] == 0, escala);
       }
     }
 
@@ -468,25 +425,20 @@ namespace Garlavel.Stubs.SqlServer
       this.fEscritor.Write(dados.ToArray());
     }
 
-    private void EnvChange(byte tipo, string novo, string antigo)
+    /// <summary>
+    /// ENVCHANGE; os valores são B_VARCHAR (texto) ou B_VARBYTE (bytes).
+    /// </summary>
+    private void EnvChange(byte tipo, object novo, object antigo)
     {
       this.Token(0xE3, w =>
       {
         w.Write(tipo);
-        BVarChar(w, novo);
-        BVarChar(w, antigo);
-      });
-    }
-
-    private void EnvChange(byte tipo, byte[] novo, byte[] antigo)
-    {
-      this.Token(0xE3, w =>
-      {
-        w.Write(tipo);
-        w.Write((byte)novo.Length);
-        w.Write(novo);
-        w.Write((byte)antigo.Length);
-        w.Write(antigo);
+        foreach (object valor in new[] { novo, antigo })
+        {
+          byte[] bytes = valor as byte[] ?? Encoding.Unicode.GetBytes((string)valor);
+          w.Write((byte)(valor is string ? bytes.Length / 2 : bytes.Length));
+          w.Write(bytes);
+        }
       });
     }
 
@@ -535,15 +487,7 @@ namespace Garlavel.Stubs.SqlServer
             w.Write(Colacao);
             break;
           default:
-            int tamanho = TamanhoFixo(c.Tipo);
-            if (c.Nulavel)
-            {
-              w.Write(new byte[] { (byte)(c.Tipo == TipoColuna.Bit ? 0x68 : c.Tipo == TipoColuna.Float ? 0x6D : c.Tipo == TipoColuna.DataHora ? 0x6F : 0x26), (byte)tamanho });
-            }
-            else
-            {
-              w.Write((byte)(c.Tipo == TipoColuna.Int ? 0x38 : c.Tipo == TipoColuna.BigInt ? 0x7F : c.Tipo == TipoColuna.Bit ? 0x32 : c.Tipo == TipoColuna.Float ? 0x3E : 0x3D));
-            }
+            w.Write(c.Nulavel ? new byte[] { TipoNulavel[(int)c.Tipo], Tamanho[(int)c.Tipo] } : new byte[] { TipoFixo[(int)c.Tipo] });
             break;
         }
         BVarChar(w, c.Nome);
@@ -561,14 +505,9 @@ namespace Garlavel.Stubs.SqlServer
           for (int i = 0; i < resultado.Colunas.Count; i++)
           {
             Coluna c = resultado.Colunas[i];
-            bool outroNome = c.ColunaBase != null && c.ColunaBase != c.Nome;
             t.Write((byte)(i + 1));
             t.Write((byte)(tabelas.FindIndex(n => String.Equals(n, c.TabelaBase, StringComparison.OrdinalIgnoreCase)) + 1));
-            t.Write((byte)((c.Chave ? 0x08 : 0) | (c.TabelaBase == null ? 0x04 : 0) | (outroNome ? 0x20 : 0)));
-            if (outroNome)
-            {
-              BVarChar(t, c.ColunaBase);
-            }
+            t.Write((byte)((c.Chave ? 0x08 : 0) | (c.TabelaBase == null ? 0x04 : 0)));
           }
         });
       }
@@ -582,36 +521,28 @@ namespace Garlavel.Stubs.SqlServer
       }
     }
 
-    private static int TamanhoFixo(TipoColuna tipo)
-    {
-      return tipo == TipoColuna.Int ? 4 : tipo == TipoColuna.Bit ? 1 : 8;
-    }
-
     private static void EscreverValor(BinaryWriter w, Coluna c, object valor)
     {
       if (c.Tipo == TipoColuna.Texto)
       {
         byte[] texto = valor == null ? null : Encoding.Unicode.GetBytes((string)valor);
-        if (c.Tamanho >= 0 && c.Tamanho <= 4000)
+        bool plp = c.Tamanho < 0 || c.Tamanho > 4000;
+        if (!plp)
         {
           w.Write((ushort)(texto == null ? 0xFFFF : texto.Length));
         }
-        else if (texto == null)
-        {
-          w.Write(UInt64.MaxValue);
-        }
         else
         {
-          w.Write((ulong)texto.Length);
-          if (texto.Length > 0)
-          {
-            w.Write(texto.Length);
-          }
+          w.Write(texto == null ? UInt64.MaxValue : (ulong)texto.Length);
         }
         if (texto != null)
         {
+          if (plp && texto.Length > 0)
+          {
+            w.Write(texto.Length);
+          }
           w.Write(texto);
-          if (c.Tamanho < 0 || c.Tamanho > 4000)
+          if (plp)
           {
             w.Write(0);
           }
@@ -637,7 +568,7 @@ namespace Garlavel.Stubs.SqlServer
       }
       if (c.Nulavel)
       {
-        w.Write((byte)TamanhoFixo(c.Tipo));
+        w.Write(Tamanho[(int)c.Tipo]);
       }
       switch (c.Tipo)
       {
