@@ -96,10 +96,8 @@ namespace Garlavel.Tests
         // Clica depois do tique, para o Timer seguir enquanto o clique abre um diálogo modal.
         static void Clicar(Button botao) => botao.BeginInvoke((Action)(() => { try { botao.PerformClick(); } catch (Exception e) { fErro = e; } }));
 
-        static IEnumerable<Control> Todos(Control pai) => pai.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Todos(c)));
-
         // O controle pelo nome ou pelo texto.
-        static T Ache<T>(Control pai, string nome) where T : Control => Todos(pai).OfType<T>().First(c => c.Name == nome || c.Text == nome);
+        static T Ache<T>(Control pai, string nome) where T : Control => Telas.Todos(pai).OfType<T>().First(c => c.Name == nome || c.Text == nome);
 
         // Responde a mensagem (conferindo o texto) ou a janela de salvar do Mono, se aberta.
         static bool Responder(string tipo, string botao, string texto = null, string arquivo = null)
@@ -107,7 +105,7 @@ namespace Garlavel.Tests
             Form dialogo = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == tipo);
             if (dialogo == null) return false;
             if (texto != null) Assert.Equal(texto, dialogo.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialogo));
-            if (arquivo != null) Todos(dialogo).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = arquivo;
+            if (arquivo != null) Telas.Todos(dialogo).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = arquivo;
             Ache<Button>(dialogo, botao).PerformClick();
             return true;
         }

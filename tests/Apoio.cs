@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Garlavel.Stubs.SqlServer;
 using Xunit;
@@ -86,6 +88,17 @@ namespace Garlavel.Tests
         public void Dispose()
         {
             fServidor.Dispose();
+        }
+    }
+
+    public static class Telas
+    {
+        /// <summary>
+        /// Os controles dentro do controle, em qualquer nível.
+        /// </summary>
+        public static IEnumerable<Control> Todos(Control pai)
+        {
+            return pai.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Todos(c)));
         }
     }
 

@@ -208,7 +208,7 @@ namespace Garlavel.Tests
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToArray())
                     {
-                        List<Control> c = Todos(f).ToList();
+                        List<Control> c = Telas.Todos(f).ToList();
                         Func<string, Control> nome = n => c.First(x => x.Name == n);
                         Func<string, Button> botao = t => c.OfType<Button>().First(x => x.Text == t);
                         ListViewItem item = c.OfType<ListView>().SelectMany(l => l.Items.Cast<ListViewItem>()).FirstOrDefault(i => i.Text == impressora);
@@ -244,16 +244,6 @@ namespace Garlavel.Tests
                 }
             }
             return salvar;
-        }
-
-        static IEnumerable<Control> Todos(Control pai)
-        {
-            foreach (Control c in pai.Controls)
-            {
-                yield return c;
-                foreach (Control neto in Todos(c))
-                    yield return neto;
-            }
         }
 
         static string Rodar(string programa, string argumentos)
