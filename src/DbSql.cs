@@ -790,7 +790,7 @@ namespace Garlavel {
 			object result = ExecuteScalar(sql);
 			return (result != null && result != DBNull.Value && Convert.ToInt32(result) > 0);
 		}
-		private string getInsertCommand(DbSqlRow row, string excludeID = null) {
+		internal string getInsertCommand(DbSqlRow row, string excludeID = null) {
 			string sql = "INSERT INTO {0} ({1}) VALUES ({2});";
 			List<string> listFieldName = new List<string>();
 			List<string> listFieldValue = new List<string>();
@@ -813,7 +813,7 @@ namespace Garlavel {
 				return getUpdateCommand(row, new string[] { fieldKeyID });
 			}
 		}
-		private string getUpdateCommand(DbSqlRow row, string[] fieldKeyIDs) {
+		internal string getUpdateCommand(DbSqlRow row, string[] fieldKeyIDs) {
 			string sql = "UPDATE {0} SET {1}";
 			string where = String.Empty;
 			List<string> listFieldUpdGetWhereVal = new List<string>();
@@ -836,7 +836,7 @@ namespace Garlavel {
 			sql = String.Format(sql, row.TableName, String.Join(", ", listFieldUpdGetWhereVal.ToArray())) + where;
 			return sql;
 		}
-		private string getCurrentIdentity(string tableName) {
+		internal string getCurrentIdentity(string tableName) {
 			if (Tipo == Tipos.Access) {
 				return String.Format("SELECT @@identity FROM {0}", tableName);
 			} else {

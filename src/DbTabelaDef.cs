@@ -159,7 +159,7 @@ namespace Garlavel
 			List<T> list = new List<T>();
 			if (!string.IsNullOrEmpty(sort))
 				sort = $" ORDER BY {sort}";
-			string sql = $"SELECT * FROM {typeof(T).Name}{sort}";
+			string sql = $"SELECT * FROM {Activator.CreateInstance<T>().GetNome()}{sort}";
 			using (var dt = dbSql.Fill(sql))
 			{
 				if (dt != null && dt.Rows.Count > 0)
@@ -190,7 +190,7 @@ namespace Garlavel
 			List<T> list = new List<T>();
 			if (string.IsNullOrEmpty(where))
 				where = "1 = 0";
-			string sql = $"SELECT * FROM {typeof(T).Name} WHERE {where}";
+			string sql = $"SELECT * FROM {Activator.CreateInstance<T>().GetNome()} WHERE {where}";
 			using (var dt = dbSql.Fill(sql))
 			{
 				if (dt != null && dt.Rows.Count > 0)
@@ -268,6 +268,7 @@ namespace Garlavel
 		public static Exception Excluir<T>(DbSql dbSql, T registro) where T : DbTabelaDef
 		{
 			Exception error = null;
+			registro.atualizaCampos();
 			var sql = $"DELETE FROM {registro.GetNome()} WHERE {registro.fKeyInfo.Name} = {registro.fKeyInfo.GetValue(registro)}";
 			try
 			{
@@ -281,12 +282,10 @@ namespace Garlavel
 		}
 
 		/// <summary>
-		/// Grava o registro atual, pode ser um INSERT ou UPDATE.
+		/// Monta o registro atual para gravar: textos cortados ao tamanho, campos não persistidos e da versão 11 ignorados.
 		/// </summary>
-		public bool Gravar(DbSql dbSql)
+		private DbSqlRow MontarRegistro(DbSql dbSql, out PropertyInfo complementarInfo)
 		{
-			bool ret = true;
-
 			object value;
 			foreach (var item in Campos)
 			{
@@ -301,7 +300,7 @@ namespace Garlavel
 
 			DbSqlRow row = new DbSqlRow(ToString());
 
-			PropertyInfo complementarInfo = null;
+			complementarInfo = null;
 			bool complementar;
 			foreach (var info in Infos)
 			{
@@ -341,6 +340,18 @@ namespace Garlavel
 				});
 			}
 			row.Single = Unico();
+			return row;
+		}
+
+		/// <summary>
+		/// Grava o registro atual, pode ser um INSERT ou UPDATE.
+		/// </summary>
+		public bool Gravar(DbSql dbSql)
+		{
+			bool ret = true;
+
+			PropertyInfo complementarInfo;
+			DbSqlRow row = MontarRegistro(dbSql, out complementarInfo);
 
 			dbSql.Update(row, true);
 
@@ -400,14 +411,24 @@ namespace Garlavel
 
 		public SqlINSERTResult INSERT(DbSql dbSql)
 		{
-			SqlINSERTResult result = new SqlINSERTResult { Sucesso = false };
+			DbSqlRow row = MontarRegistro(dbSql, out _);
+			DbSqlField autocontador = row.Fields.FirstOrDefault(f => f.AutoIncrement && !f.HasValue());
+			ItemResult<int> execucao = dbSql.ExecuteNonQueryResult(dbSql.getInsertCommand(row, autocontador?.FieldName));
+			SqlINSERTResult result = new SqlINSERTResult { Sucesso = execucao.Sucesso, Codigo = execucao.Codigo, Mensagem = execucao.Mensagem };
 
+			if (result.Sucesso && autocontador != null)
+				autocontador.Value = dbSql.ExecuteScalar(dbSql.getCurrentIdentity(row.TableName));
+			if (result.Sucesso && fKeyInfo != null)
+				fKeyInfo.SetValue(this, Convert.ChangeType(row[fKeyInfo.Name].Value, Nullable.GetUnderlyingType(fKeyInfo.PropertyType) ?? fKeyInfo.PropertyType));
 			return result;
 		}
 
 		public SqlUPDATEResult UPDATE(DbSql dbSql)
 		{
-			SqlUPDATEResult result = new SqlUPDATEResult { Sucesso = false };
+			DbSqlRow row = MontarRegistro(dbSql, out _);
+			string[] chaves = row.Fields.Where(f => f.Chave != DbCampoChaves.Nenhuma).Select(f => f.FieldName).ToArray();
+			ItemResult<int> execucao = dbSql.ExecuteNonQueryResult(dbSql.getUpdateCommand(row, chaves));
+			SqlUPDATEResult result = new SqlUPDATEResult { Sucesso = execucao.Sucesso, Codigo = execucao.Codigo, Mensagem = execucao.Mensagem };
 
 			return result;
 		}

@@ -170,13 +170,38 @@ namespace Garlavel.Tests
                 Assert.Equal(new[] { "Ana", "Primeiro r" }, DbTabelaDef.CarregarTodos<Tabela_Teste>(db, "Nome").Select(t => t.Nome));
                 Assert.Equal(2, DbTabelaDef.Carregar<Tabela_Teste>(db, "Codigo > 0").Count);
                 Assert.Empty(DbTabelaDef.Carregar<Tabela_Teste>(db, null));
+                Assert.Equal(2, DbTabelaDef.CarregarTodos<Tabela_TesteResumo>(db).Count);
+                Assert.Equal("Ana", DbTabelaDef.Carregar<Tabela_TesteResumo>(db, "Codigo = 2").Single().Nome);
                 var porSql = DbTabelaDef.CarregarSql<Tabela_Teste>(db, "SELECT Codigo + 10 AS Codigo, Nome AS Obs FROM Tabela_Teste WHERE Codigo = 2").Single();
                 Assert.Equal(12, porSql.Codigo);
                 Assert.Equal("Ana", porSql.Obs);
 
-                Assert.Null(DbTabelaDef.Excluir(db, lido));
+                Assert.Null(DbTabelaDef.Excluir(db, new Tabela_Teste { Codigo = 1 }));
                 Assert.Equal("Ana", DbTabelaDef.CarregarTodos<Tabela_Teste>(db).Single().Nome);
                 db.ExecuteNonQuery("DROP TABLE Tabela_Teste");
+            }
+        }
+
+        [Fact]
+        public void DbTabelaDef_InsertEUpdate()
+        {
+            using (var db = fBase.Db())
+            {
+                db.ExecuteNonQuery("CREATE TABLE Tabela_Teste (Codigo INT IDENTITY(1, 1) PRIMARY KEY, Nome NVARCHAR(10) NULL, Obs NVARCHAR(MAX) NULL)");
+                Assert.True(new Tabela_Teste { Nome = "Ana" }.INSERT(db).Sucesso);
+                var registro = new Tabela_Teste { Nome = "Segundo registro", Temporario = "x" };
+                Assert.True(registro.INSERT(db).Sucesso);
+                Assert.Equal(2, registro.Codigo);
+                registro.Obs = "alterado";
+                Assert.True(registro.UPDATE(db).Sucesso);
+                DataTable dados = db.Fill("SELECT Codigo, Nome, Obs FROM Tabela_Teste ORDER BY Codigo");
+                Assert.Equal(new object[] { 1, "Ana", DBNull.Value }, dados.Rows[0].ItemArray);
+                Assert.Equal(new object[] { 2, "Segundo re", "alterado" }, dados.Rows[1].ItemArray);
+                db.ExecuteNonQuery("DROP TABLE Tabela_Teste");
+
+                SqlINSERTResult erro = new Tabela_Teste { Nome = "Ana" }.INSERT(db);
+                Assert.False(erro.Sucesso);
+                Assert.NotEmpty(erro.Mensagem);
             }
         }
 
@@ -274,6 +299,9 @@ namespace Garlavel.Tests
                 lista.SetItemChecked(1, false);
                 Assert.False(lista.GetItemChecked(0));
                 Assert.Equal("Matriz - 1", combo.UNsMarcadasDescritas);
+
+                combo.Carregar();
+                Assert.Equal(3, lista.Items.Count);
             }
         }
     }

@@ -19,6 +19,16 @@ namespace Garlavel.Tests
         public string Temporario { get; set; }
     }
 
+    public class Tabela_TesteResumo : DbTabelaDef
+    {
+        public string Nome { get; set; }
+
+        public override string GetNome()
+        {
+            return "Tabela_Teste";
+        }
+    }
+
     public class DbTabelaDefTests
     {
         [Fact]

@@ -315,6 +315,7 @@ namespace Garlavel.Controls
 
             Table.Rows.Clear();
             Table.AcceptChanges();
+            fListBox.Items.Clear();
             
             ItemResult<DataTable> r = new ItemResult<DataTable>();
             using (DbSql sql = new DbSql(fConfig))
