@@ -284,7 +284,7 @@ namespace Garlavel
 		/// <summary>
 		/// Monta o registro atual para gravar: textos cortados ao tamanho, campos não persistidos e da versão 11 ignorados.
 		/// </summary>
-		private DbSqlRow MontarRegistro(DbSql dbSql, out PropertyInfo complementarInfo)
+		private DbSqlRow MontarRegistro(DbSql dbSql)
 		{
 			object value;
 			foreach (var item in Campos)
@@ -300,16 +300,12 @@ namespace Garlavel
 
 			DbSqlRow row = new DbSqlRow(ToString());
 
-			complementarInfo = null;
 			bool complementar;
 			foreach (var info in Infos)
 			{
 
 				complementar = DbComplementarAttribute.IsDefined(info);
 				bool autocontador = false;
-
-				if (complementar)
-					complementarInfo = info;
 
 				DbCampoChaves chave = DbCampoChaves.Nenhuma;
 				if (DbChaveSimplesAttribute.IsDefined(info))
@@ -350,26 +346,26 @@ namespace Garlavel
 		{
 			bool ret = true;
 
-			PropertyInfo complementarInfo;
-			DbSqlRow row = MontarRegistro(dbSql, out complementarInfo);
+			DbSqlRow row = MontarRegistro(dbSql);
 
 			dbSql.Update(row, true);
 
 			if (fKeyInfo != null)
-			{
-				var keyType = fKeyInfo.PropertyType;
-				if (Nullable.GetUnderlyingType(keyType) != null)
-					keyType = Nullable.GetUnderlyingType(fKeyInfo.PropertyType);
-				fKeyInfo.SetValue(this, Convert.ChangeType(row[fKeyInfo.Name].Value, keyType));
-			}
-			if (complementarInfo != null)
-			{
-				var keyType = complementarInfo.PropertyType;
-				if (Nullable.GetUnderlyingType(keyType) != null)
-					keyType = Nullable.GetUnderlyingType(complementarInfo.PropertyType);
-				complementarInfo.SetValue(this, Convert.ChangeType(row[complementarInfo.Name].Value, keyType));
-			}
+				AtribuirDoRegistro(fKeyInfo, row);
+			if (fComplementarInfo != null)
+				AtribuirDoRegistro(fComplementarInfo, row);
 			return ret;
+		}
+
+		/// <summary>
+		/// Copia para a propriedade o valor que o registro gravado tem no campo de mesmo nome
+		/// </summary>
+		private void AtribuirDoRegistro(PropertyInfo info, DbSqlRow row)
+		{
+			var keyType = info.PropertyType;
+			if (Nullable.GetUnderlyingType(keyType) != null)
+				keyType = Nullable.GetUnderlyingType(info.PropertyType);
+			info.SetValue(this, Convert.ChangeType(row[info.Name].Value, keyType));
 		}
 
 		/// <summary>
@@ -411,7 +407,7 @@ namespace Garlavel
 
 		public SqlINSERTResult INSERT(DbSql dbSql)
 		{
-			DbSqlRow row = MontarRegistro(dbSql, out _);
+			DbSqlRow row = MontarRegistro(dbSql);
 			DbSqlField autocontador = row.Fields.FirstOrDefault(f => f.AutoIncrement && !f.HasValue());
 			ItemResult<int> execucao = dbSql.ExecuteNonQueryResult(dbSql.getInsertCommand(row, autocontador?.FieldName));
 			SqlINSERTResult result = new SqlINSERTResult { Sucesso = execucao.Sucesso, Codigo = execucao.Codigo, Mensagem = execucao.Mensagem };
@@ -419,13 +415,13 @@ namespace Garlavel
 			if (result.Sucesso && autocontador != null)
 				autocontador.Value = dbSql.ExecuteScalar(dbSql.getCurrentIdentity(row.TableName));
 			if (result.Sucesso && fKeyInfo != null)
-				fKeyInfo.SetValue(this, Convert.ChangeType(row[fKeyInfo.Name].Value, Nullable.GetUnderlyingType(fKeyInfo.PropertyType) ?? fKeyInfo.PropertyType));
+				AtribuirDoRegistro(fKeyInfo, row);
 			return result;
 		}
 
 		public SqlUPDATEResult UPDATE(DbSql dbSql)
 		{
-			DbSqlRow row = MontarRegistro(dbSql, out _);
+			DbSqlRow row = MontarRegistro(dbSql);
 			string[] chaves = row.Fields.Where(f => f.Chave != DbCampoChaves.Nenhuma).Select(f => f.FieldName).ToArray();
 			ItemResult<int> execucao = dbSql.ExecuteNonQueryResult(dbSql.getUpdateCommand(row, chaves));
 			SqlUPDATEResult result = new SqlUPDATEResult { Sucesso = execucao.Sucesso, Codigo = execucao.Codigo, Mensagem = execucao.Mensagem };
