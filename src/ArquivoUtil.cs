@@ -169,7 +169,7 @@ namespace Garlavel
 		/// </summary>
 		public static bool CriarDiretorio(string caminho)
 		{
-			bool vCriouDiretorio = true;
+			bool vCriouDiretorio = false;
 			try
 			{
 				DirectoryInfo vInfo = Directory.CreateDirectory(caminho);

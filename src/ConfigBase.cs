@@ -59,7 +59,7 @@ namespace Garlavel
 
     private static string GetString(string campo, string padrao)
     {
-      if (fRow != null && fTable.Columns.Contains(campo))
+      if (fRow != null && fTable.Columns.Contains(campo) && fRow[campo] != DBNull.Value)
       { 
         return fRow[campo].ToString();
       }

@@ -352,6 +352,7 @@ namespace Garlavel {
 					command.ExecuteNonQuery();
 				}
 			} catch (Exception) {
+				throw;
 			} finally {
 				if (closeAfterExecute) {
 					CloseConnection();
@@ -454,7 +455,7 @@ namespace Garlavel {
 			return ret;
 		}
 		private string GetTypeNameSql(Type tipo, int tamanho) {
-			if (tipo.Equals(typeof(string)) || tamanho == DbSql.TEXTO_MAXIMO) {
+			if (tipo.Equals(typeof(string)) && tamanho == DbSql.TEXTO_MAXIMO) {
 				return "NVARCHAR(MAX)";
 			} else {
 				return GetTypeNameOleDb(tipo, tamanho);
@@ -639,8 +640,8 @@ namespace Garlavel {
 					using (IDataReader dr = command.ExecuteReader()) {
 						table.Load(dr);
 					}
-				} catch (Exception e) {
-					e.ToString();
+				} catch (Exception) {
+					table = null;
 				} finally {
 					if (closeAfterExecute) {
 						CloseConnection();
@@ -671,7 +672,7 @@ namespace Garlavel {
 			}
 			return fModels[tableName.ToLower()];
 		}
-		public void Update(DbSqlRow row, bool insert = true) {
+		public bool Update(DbSqlRow row, bool insert = true) {
 			DataTable model = GetModel(row.TableName);
 			DataColumn autoIncrementColumn = null;
 			string[] primaryKeyNames = Array.ConvertAll<DataColumn, string>(model.PrimaryKey, f => f.ColumnName);
@@ -752,7 +753,9 @@ namespace Garlavel {
 						closeAfterExecute = true;
 						OpenConnection();
 					}
-					ExecuteNonQuery(sql);
+					if (!ExecuteNonQueryResult(sql).Sucesso) {
+						return false;
+					}
 					for (int f = 0; f < uniqueFields.Fields.Count; f++) {
 						DbSqlField field = uniqueFields.Fields[f];
 						if (!field.HasValue() && field.AutoIncrement) {
@@ -763,18 +766,21 @@ namespace Garlavel {
 							if (usedContadorComplementar && fieldComplementar != null) {
 								fieldComplementar.Value = GetContadorComplementar(Convert.ToInt32(field.Value));
 								sql = String.Format("UPDATE {0} SET {1} = {2} WHERE {3} = {4}", row.TableName, fieldComplementar.FieldName, fieldComplementar.Value, field.FieldName, field.Value);
-								ExecuteNonQuery(sql);
+								if (!ExecuteNonQueryResult(sql).Sucesso) {
+									return false;
+								}
 							}
 						}
 					}
-				} catch (Exception e) {
-					e.ToString();
+				} catch (Exception) {
+					return false;
 				} finally {
 					if (closeAfterExecute) {
 						CloseConnection();
 					}
 				}
 			}
+			return true;
 		}
 		private bool ExisteValor(string tableName, DbSqlField uniqueField) {
 			string sql = string.Format("SELECT 1 FROM {0} WHERE {1} = {2}", tableName, uniqueField.FieldName, getValue(uniqueField.Value, uniqueField.DataType));
@@ -840,7 +846,7 @@ namespace Garlavel {
 			if (Tipo == Tipos.Access) {
 				return String.Format("SELECT @@identity FROM {0}", tableName);
 			} else {
-				return String.Format("SELECT IDENT_CURRENT('{0}')", tableName);
+				return "SELECT @@IDENTITY";
 			}
 		}
 		private string getValue(object value, Type dataType) {
@@ -1112,10 +1118,10 @@ namespace Garlavel {
 					if (oTableDefs != null) {
 						oConnect = oTableDefs.GetType().InvokeMember("Connect", BindingFlags.GetProperty, null, oTableDefs, null);
 						retorno = oConnect.ToString();
-						oTableDefs = oDataBase.GetType().InvokeMember("Close", BindingFlags.InvokeMethod, null, oDataBase, null);
 					}
 				} catch (Exception) {
 				} finally {
+					try { oDataBase.GetType().InvokeMember("Close", BindingFlags.InvokeMethod, null, oDataBase, null); } catch (Exception) { }
 					oDBEngine = null;
 					oDataBase = null;
 					oTableDefs = null;
@@ -1224,7 +1230,7 @@ namespace Garlavel {
 						Res = " DATEDIFF('M'," + vData1 + "," + vData2 + ") ";
 						break;
 					case TipoDiferenca.Dif_Ano:
-						Res = " DATEDIFF('Y'," + vData1 + "," + vData2 + ") ";
+						Res = " DATEDIFF('YYYY'," + vData1 + "," + vData2 + ") ";
 						break;
 				}
 			} else {

@@ -66,7 +66,7 @@ namespace Garlavel
 		{
 			get
 			{
-				return fCampos.FirstOrDefault(f => f.Nome == name);
+				return Campos.FirstOrDefault(f => f.Nome == name);
 			}
 		}
 
@@ -269,10 +269,9 @@ namespace Garlavel
 		{
 			Exception error = null;
 			registro.atualizaCampos();
-			var sql = $"DELETE FROM {registro.GetNome()} WHERE {registro.fKeyInfo.Name} = {registro.fKeyInfo.GetValue(registro)}";
 			try
 			{
-				dbSql.ExecuteNonQuery(sql);
+				dbSql.Excluir(registro.GetNome(), registro.fKeyInfo.Name, registro.fKeyInfo.GetValue(registro));
 			}
 			catch (Exception ex)
 			{
@@ -348,11 +347,11 @@ namespace Garlavel
 
 			DbSqlRow row = MontarRegistro(dbSql);
 
-			dbSql.Update(row, true);
+			ret = dbSql.Update(row, true);
 
-			if (fKeyInfo != null)
+			if (ret && fKeyInfo != null)
 				AtribuirDoRegistro(fKeyInfo, row);
-			if (fComplementarInfo != null)
+			if (ret && fComplementarInfo != null)
 				AtribuirDoRegistro(fComplementarInfo, row);
 			return ret;
 		}
@@ -409,11 +408,14 @@ namespace Garlavel
 		{
 			DbSqlRow row = MontarRegistro(dbSql);
 			DbSqlField autocontador = row.Fields.FirstOrDefault(f => f.AutoIncrement && !f.HasValue());
+			bool fecharConexao = !dbSql.IsConnectionOpen && dbSql.OpenConnection();
 			ItemResult<int> execucao = dbSql.ExecuteNonQueryResult(dbSql.getInsertCommand(row, autocontador?.FieldName));
 			SqlINSERTResult result = new SqlINSERTResult { Sucesso = execucao.Sucesso, Codigo = execucao.Codigo, Mensagem = execucao.Mensagem };
 
 			if (result.Sucesso && autocontador != null)
 				autocontador.Value = dbSql.ExecuteScalar(dbSql.getCurrentIdentity(row.TableName));
+			if (fecharConexao)
+				dbSql.CloseConnection();
 			if (result.Sucesso && fKeyInfo != null)
 				AtribuirDoRegistro(fKeyInfo, row);
 			return result;

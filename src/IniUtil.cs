@@ -119,7 +119,7 @@ namespace Garlavel
             v = (T)t;
           }
         }
-        else
+        else if (vo != null)
           v = (T)Convert.ChangeType(vo, gtype);
       }
       catch (Exception) { }

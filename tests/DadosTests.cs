@@ -43,6 +43,7 @@ namespace Garlavel.Tests
                 Assert.False(db.ExisteRegistros("Tabela_Fun"));
 
                 db.Excluir("TABELA_UNIDADE_NEGOCIO", "CODIGO", 1);
+                Assert.ThrowsAny<Exception>(() => db.Excluir("Tabela_Inexistente", "CODIGO", 1));
                 Assert.Equal(1, Convert.ToInt32(db.ExecuteScalar("SELECT COUNT(*) FROM TABELA_UNIDADE_NEGOCIO")));
                 db.DeleteAllFrom("TABELA_UNIDADE_NEGOCIO");
                 Assert.False(db.ExisteRegistros("TABELA_UNIDADE_NEGOCIO"));
@@ -90,7 +91,7 @@ namespace Garlavel.Tests
                 linha.Add(new DbSqlField("Codigo", 0, typeof(int), false) { Chave = DbCampoChaves.Simples, AutoIncrement = true });
                 linha.Add("Complementar", 0, true);
                 linha.Add("Cliente", "Ana");
-                db.Update(linha);
+                Assert.True(db.Update(linha));
                 Assert.Equal(1, Convert.ToInt32(linha["Codigo"].Value));
                 Assert.Equal(3000001, Convert.ToInt32(linha["Complementar"].Value));
 
@@ -99,6 +100,7 @@ namespace Garlavel.Tests
                 DataTable dados = db.Fill("SELECT * FROM Tabela_Pedido");
                 Assert.Equal(new object[] { 1, 3000001, "Bia" }, dados.Rows.Cast<DataRow>().Single().ItemArray);
                 db.ExecuteNonQuery("DROP TABLE Tabela_Pedido");
+                Assert.False(db.Update(linha));
             }
         }
 
@@ -179,6 +181,14 @@ namespace Garlavel.Tests
                 Assert.Null(DbTabelaDef.Excluir(db, new Tabela_Teste { Codigo = 1 }));
                 Assert.Equal("Ana", DbTabelaDef.CarregarTodos<Tabela_Teste>(db).Single().Nome);
                 db.ExecuteNonQuery("DROP TABLE Tabela_Teste");
+                Assert.False(new Tabela_Teste { Nome = "Bia" }.Gravar(db));
+                Assert.NotNull(DbTabelaDef.Excluir(db, new Tabela_Teste { Codigo = 2 }));
+
+                db.ExecuteNonQuery("CREATE TABLE Tabela_Sigla (Sigla NVARCHAR(5) PRIMARY KEY)");
+                db.ExecuteNonQuery("INSERT INTO Tabela_Sigla (Sigla) VALUES ('SP')");
+                Assert.Null(DbTabelaDef.Excluir(db, new Tabela_Sigla { Sigla = "SP" }));
+                Assert.False(db.ExisteRegistros("Tabela_Sigla"));
+                db.ExecuteNonQuery("DROP TABLE Tabela_Sigla");
             }
         }
 

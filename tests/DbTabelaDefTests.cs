@@ -29,11 +29,18 @@ namespace Garlavel.Tests
         }
     }
 
+    public class Tabela_Sigla : DbTabelaDef
+    {
+        [DbChaveSimples(false)]
+        public string Sigla { get; set; }
+    }
+
     public class DbTabelaDefTests
     {
         [Fact]
         public void GetTamanhoECampos_SeguemOsAtributos()
         {
+            Assert.Equal(10, new Tabela_Teste()["Nome"].Tamanho);
             var tabela = new Tabela_Teste();
             Assert.Equal(10, tabela.GetTamanho("nome"));
             Assert.Equal(DbSql.TEXTO_MAXIMO, tabela.GetTamanho("Obs"));
@@ -70,8 +77,11 @@ namespace Garlavel.Tests
                 Assert.Equal(" SUBSTRING(x, 1, 2)", sql.Con_Mid("x", 1, 2));
                 Assert.Equal(" DATEDIFF('M',a,b) ", access.Con_DateDiff(TipoDiferenca.Dif_Mes, "a", "b"));
                 Assert.Equal(" DATEDIFF(YEAR,a,b) ", sql.Con_DateDiff(TipoDiferenca.Dif_Ano, "a", "b"));
+                Assert.Equal(" DATEDIFF('YYYY',a,b) ", access.Con_DateDiff(TipoDiferenca.Dif_Ano, "a", "b"));
                 Assert.Equal(" VARCHAR(50) ", access.GetTypeName<string>(DbSql.TEXTO_VAZIO));
-                Assert.Equal("NVARCHAR(MAX)", sql.GetTypeName<string>(10));
+                Assert.Equal(" VARCHAR(10) ", sql.GetTypeName<string>(10));
+                Assert.Equal("NVARCHAR(MAX)", sql.GetTypeName<string>(DbSql.TEXTO_MAXIMO));
+                Assert.Equal("Id  VARCHAR(5) ", sql.GetPrimaryKey("Id", DbCampoChaves.Simples, typeof(string), 5));
                 Assert.Equal(" INT ", sql.GetTypeName<Tipos>(0));
                 Assert.Equal("Id AUTOINCREMENT(1, 1)", access.GetPrimaryKey("Id", DbCampoChaves.Simples));
                 Assert.Equal("Id INT IDENTITY(1, 1) PRIMARY KEY", sql.GetPrimaryKey("Id", DbCampoChaves.Simples));

@@ -27,6 +27,7 @@ namespace Garlavel.Tests
         ini.WriteProfile("Geral", "Nome", "José Ação");
         Assert.Equal("José Ação", ini.ReadString("Geral", "Nome", "x"));
         Assert.Equal("padrão", ini.ReadString("Geral", "Falta", "padrão"));
+        Assert.Equal("padrão", ini.Read("Geral", "Falta", "padrão"));
 
         ini.Write("Geral", "Inteiro", 42);
         ini.Write("Geral", "Decimal", 3.75m);

@@ -26,6 +26,7 @@ namespace Garlavel.Tests
 
             File.WriteAllBytes(origem, new byte[0]);
             Assert.Equal("0 Bytes", ArquivoUtil.GetTamanhoArquivoFormatado(origem));
+            Assert.False(ArquivoUtil.CriarDiretorio(Path.Combine(origem, "sub")));
             Directory.Delete(pasta, true);
         }
 

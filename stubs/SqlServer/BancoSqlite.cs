@@ -83,6 +83,7 @@ namespace Garlavel.Stubs.SqlServer
       { "\\bN(?=\x01)", String.Empty },
       { @"\(\s*MAX\s*\)", "(-1)" },
       { @"\bGETDATE\s*\(\s*\)", "strftime('%Y%m%d %H:%M:%S', 'now', 'localtime')" },
+      { @"@@IDENTITY\b", "last_insert_rowid()" },
       { "\\bIDENT_CURRENT\\s*\\(\\s*(\x01\\d+\x01)\\s*\\)", "(SELECT seq FROM sqlite_sequence WHERE name = $1 COLLATE NOCASE)" },
       { @"\bINT\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)\s*(?:NOT\s+NULL\s+)?PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT" }
     };
