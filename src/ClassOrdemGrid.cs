@@ -53,7 +53,7 @@ namespace Garlavel
                 if (Layouts[c].IDColumnOrder > 0)
                 {
                     Layouts[c].ColLastOrder = Ex.OrdenacoesV6(Layouts[c].IDColumnOrder, Ex.Config.IdUsuario, false, Layouts[c].ColDefaultOrder);
-                    Layouts[c].LastOrder = (Ex.OrdenacoesV6(Layouts[c].IDColumnSort, Ex.Config.IdUsuario, false, (Layouts[c].DefaultSort ? 0 : 1)) == 0 ? false : true);
+                    Layouts[c].LastOrder = (Ex.OrdenacoesV6(Layouts[c].IDColumnSort, Ex.Config.IdUsuario, false, (Layouts[c].DefaultSort ? 1 : 0)) == 0 ? false : true);
                 }
             }
         }
@@ -106,7 +106,7 @@ namespace Garlavel
             {
                 if (adicionar)
                 {
-                    Layouts.Add(new GridLayout());
+                    while (layout > Layouts.Count - 1) { Layouts.Add(new GridLayout()); }
                 }
                 else
                 {
@@ -128,7 +128,7 @@ namespace Garlavel
         /// <returns></returns>
         public int GetColLastOrder()
         {
-            return Layouts[CurrentLayout].ColLastOrder;
+            return Layouts[CurrentLayout > Layouts.Count - 1 ? 0 : CurrentLayout].ColLastOrder;
         }
         
 
@@ -138,7 +138,7 @@ namespace Garlavel
         /// <returns></returns>
         public bool GetLastOrder()
         {
-            return Layouts[CurrentLayout].LastOrder;
+            return Layouts[CurrentLayout > Layouts.Count - 1 ? 0 : CurrentLayout].LastOrder;
         }
 
         #endregion metodos

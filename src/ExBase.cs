@@ -230,7 +230,7 @@ namespace Garlavel
                   fMestre = Convert.ToBoolean(mestre);
                 }
 
-                if (fMestre.GetValueOrDefault())
+                if (fMestre.GetValueOrDefault() && funcionario == this.Config.IdUsuario && codigo >= 1010000 && codigo <= 9030500)
                 {
                   return true;
                 }

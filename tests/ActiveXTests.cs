@@ -247,6 +247,12 @@ namespace Garlavel.Tests
             grade1.DrawToBitmap(imagem, new Rectangle(Point.Empty, imagem.Size));
             Func<int, bool> vermelha = x => Enumerable.Range(0, 16).Select(y => imagem.GetPixel(x, y)).Any(p => p.R > 180 && p.G < 90 && p.B < 90);
             Assert.True(Enumerable.Range(160, 80).Any(vermelha) && !Enumerable.Range(0, 160).Any(vermelha));
+
+            // Layout 1 só na grade1: a grade2 segue no layout 0
+            ordem.Configurar(grade1, 1, 905, 906, 1);
+            ordem.SetLayout(1);
+            ordem.Ordenar(grade2, 1);
+            Assert.True(ordem.GetColLastOrder(grade2) == 1 && ordem.GetLastOrder(grade2));
         }
 
         [Fact]

@@ -238,6 +238,8 @@ namespace Garlavel.Tests
                 "INSERT INTO Tabela_Habilita (Codigo, Funcionario, Habilitado) VALUES (1020000, 2, 1)");
             var mestre = new ExBase();
             mestre.SetHost(fBase.Host(usuario: 1));
+            Assert.False(mestre.PermissoesV6(1020001, 2));
+            Assert.True(mestre.PermissoesV6(1020001, 1));
             Assert.True(mestre.PermissoesV6(1020000, 2));
             Assert.False(mestre.PermissoesV6(1020001, 2, ignoraMestre: true));
 

@@ -382,6 +382,7 @@ namespace Garlavel.Controls
             List<string> lista = new List<string>();
 
             string cmd = "SELECT CODIGO FROM TABELA_UNIDADE_NEGOCIO";
+            using (s)
             using (ItemResult<DataTable> r = s.FillResult(cmd))
             {
                 if (r.Sucesso)

@@ -52,12 +52,12 @@ namespace Garlavel.Controls
             base.OnResize(e);
             #region desativar
             tmpDisable.Location = new Point(2, 2);
-            if (tmpDisable.Height > 4)
+            if (this.Height > 4)
             {
                 tmpDisable.Height = this.Height - 4;   
             }
 
-            if (tmpDisable.Width > 21)
+            if (this.Width > 21)
             {
                 tmpDisable.Width = this.Width - 21;   
             }
