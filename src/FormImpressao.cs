@@ -231,7 +231,7 @@ namespace Garlavel
             fLandscape = opPaisagem.Value;
             if( grupoLinha.Visible)
             {
-              fIntervaloLinhas = string.IsNullOrEmpty(textoLinhas.Text) ? 0 : Convert.ToInt32(textoLinhas.Text);
+              fIntervaloLinhas = string.IsNullOrEmpty(textoLinhas.Text) ? 0 : textoLinhas.Value;
             }
             else
             {
@@ -321,8 +321,11 @@ namespace Garlavel
                 vItemPadrao.Selected = true;
             }
             
-            itemSelecionado.Selected = false;
-            itemSelecionado.Selected = true;
+            if (itemSelecionado != null)
+            {
+                itemSelecionado.Selected = false;
+                itemSelecionado.Selected = true;
+            }
             if ((ckGarlavelPDF.Checked) && (!vItemGarlavelPDV.Selected))
             {
                 vItemGarlavelPDV.Selected = true;

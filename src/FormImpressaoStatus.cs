@@ -22,9 +22,10 @@ namespace Garlavel {
             base.OnPaint(e);
             Rectangle r = new Rectangle(0, 0, this.Size.Width - 1, this.Size.Height - 1);
             e.Graphics.DrawRectangle(Pens.Black, r);
-            Bitmap bitmap = new Bitmap(this.pictureImpressao.Image);
-            bitmap.MakeTransparent(bitmap.GetPixel(0, 0));
-            e.Graphics.DrawImage(bitmap, pictureImpressao.Location);
+            using (Bitmap bitmap = new Bitmap(this.pictureImpressao.Image)) {
+                bitmap.MakeTransparent(bitmap.GetPixel(0, 0));
+                e.Graphics.DrawImage(bitmap, pictureImpressao.Location);
+            }
         }
        
         public void Mostrar(int total) {

@@ -5,6 +5,7 @@ namespace Garlavel
   using System.Data;
   using System.Drawing;
   using System.IO;
+  using System.Net;
   using System.Text;
   using System.Windows.Forms;
 
@@ -27,6 +28,10 @@ namespace Garlavel
           cols.Add(this.fGrid.Columns[i]);
         }
       }
+
+      linha1 = WebUtility.HtmlEncode(linha1);
+      linha2 = WebUtility.HtmlEncode(linha2);
+      linha3 = WebUtility.HtmlEncode(linha3);
 
       if (string.IsNullOrEmpty(linha1))
       {
@@ -59,7 +64,7 @@ namespace Garlavel
       foreach (DataGridViewColumn col in cols)
       {
         sb.AppendFormat("<td{0}><font color=\"{1}\" size=\"1\">", GetAlign(col.InheritedStyle.Alignment), HexConverter(col.InheritedStyle.ForeColor));
-        sb.Append(col.HeaderText);
+        sb.Append(WebUtility.HtmlEncode(col.HeaderText));
         sb.Append("</font></td>");
       }
 
@@ -121,7 +126,7 @@ namespace Garlavel
                       
 
           sb.AppendFormat("<td{0}><font color=\"{1}\" size=\"1\">", GetAlign(col.DefaultCellStyle.Alignment), HexConverter(row.Cells[col.Name].InheritedStyle.ForeColor));
-          sb.Append(string.Format("{0}", openQuotes + row.Cells[col.Name].FormattedValue + endQuotes));
+          sb.Append(string.Format("{0}", openQuotes + WebUtility.HtmlEncode(string.Format("{0}", row.Cells[col.Name].FormattedValue)) + endQuotes));
           sb.Append("</font></td>");
         }
 

@@ -66,7 +66,7 @@ namespace Garlavel
 
             if (col.DefaultCellStyle.Format.Contains("#0."))
             {
-              var format = "#.##0,00_);(#.##0,00)";
+              var format = "#,##0.00_);(#,##0.00)";
               range.GetType().InvokeMember("NumberFormat", System.Reflection.BindingFlags.SetProperty, null, range, new object[] { format });
               range.GetType().InvokeMember("ColumnWidth", System.Reflection.BindingFlags.SetProperty, null, range, new object[] { 12 });
             }
@@ -120,6 +120,9 @@ namespace Garlavel
         ret = false;
       }
 
+      // Deleta os arquivos temporarios (o html e o vazio de GetTempFileName)
+      ArquivoUtil.Deletar(temp);
+      ArquivoUtil.Deletar(Path.ChangeExtension(temp, null));
 
       return ret;
     }

@@ -55,7 +55,7 @@ namespace Garlavel
         ArquivoUtil.Deletar(template);
       }
 
-      if (rodapes != null && rodapes.Length > 0)
+      if (retorno && rodapes != null && rodapes.Length > 0)
       {
         var textoHtml = File.ReadAllLines(tempHtml, Encoding.Default);
         var novoTextoHtml = new List<string>();
@@ -87,91 +87,106 @@ namespace Garlavel
         object workbooks = null;
         object workbook = null;
 
-        System.Type type = System.Type.GetTypeFromProgID("Excel.Application");
-        excel = Activator.CreateInstance(type);
-        type.InvokeMember("DisplayAlerts", System.Reflection.BindingFlags.SetProperty, null, excel, new object[] { false });
-
-        workbooks = type.InvokeMember("Workbooks", System.Reflection.BindingFlags.GetProperty, null, excel, null);
-        workbooks.GetType().InvokeMember("Open", System.Reflection.BindingFlags.InvokeMethod, null, workbooks, new object[] { tempHtml });
-        workbook = type.InvokeMember("ActiveWorkbook", System.Reflection.BindingFlags.GetProperty, null, excel, null);
-
-        //Ajusta o tipo da coluna para o Excel interpretar corretamente os valores.
-        List<int> cols = new List<int>();
-
-        for (int i = 0; i < fGrid.Cols; i++)
-        {
-          if (fGrid.Columns[i].Visible)
-          {
-            cols.Add(i);
-          }
-        }
-
-        object range = null;
-        string rangeLetter = null;
-
-        for (int i = 0; i < cols.Count; i++)
-        {
-          var idx = cols[i];
-
-          rangeLetter = GetRange(i);
-          rangeLetter = rangeLetter + ":" + rangeLetter;
-
-          if (fGrid.Columns[idx].NumberFormat.Contains("#0.") || !fGrid.Columns[idx].NumberFormat.Contains("/") && !fGrid.Columns[idx].NumberFormat.Contains("%"))
-          {
-
-            range = type.InvokeMember("Range", System.Reflection.BindingFlags.GetProperty, null, excel, new object[] { rangeLetter });
-
-
-            if (fGrid.Columns[idx].NumberFormat.Contains("#0."))
-            {
-              var format = "###,##0.00";
-              range.GetType().InvokeMember("NumberFormat", System.Reflection.BindingFlags.SetProperty, null, range, new object[] { format });
-              range.GetType().InvokeMember("ColumnWidth", System.Reflection.BindingFlags.SetProperty, null, range, new object[] { 12 });
-            }
-            else
-            {
-              range.GetType().InvokeMember("NumberFormat", System.Reflection.BindingFlags.SetProperty, null, range, new object[] { "@" });
-            }
-          }
-        }
-
-        // Cria borda para todas as células
-        rangeLetter = "A4:" + GetRange(cols.Count - 1) + (fGrid.Rows + 4 + (fGrid.Groups.Count > 0 ? 1 : 0));
-
-        range = type.InvokeMember("Range", System.Reflection.BindingFlags.GetProperty, null, excel, new object[] { rangeLetter });
-        var range2 = range.GetType().InvokeMember("Borders", System.Reflection.BindingFlags.GetProperty, null, range, null);
-        range2.GetType().InvokeMember("LineStyle", System.Reflection.BindingFlags.SetProperty, null, range2, new object[] { 0 });
-        range2.GetType().InvokeMember("Value", System.Reflection.BindingFlags.SetProperty, null, range2, new object[] { true });
-
-        // Trata nome da planilha
-        var sheet = workbook.GetType().InvokeMember("ActiveSheet", System.Reflection.BindingFlags.GetProperty, null, workbook, null);
         try
         {
-          sheet.GetType().InvokeMember("Name", System.Reflection.BindingFlags.SetProperty, null, sheet, new object[] { fGrid.Parent.Text });
-        }
-        catch (Exception ex)
-        {
+          System.Type type = System.Type.GetTypeFromProgID("Excel.Application");
+          excel = Activator.CreateInstance(type);
+          type.InvokeMember("DisplayAlerts", System.Reflection.BindingFlags.SetProperty, null, excel, new object[] { false });
+
+          workbooks = type.InvokeMember("Workbooks", System.Reflection.BindingFlags.GetProperty, null, excel, null);
+          workbooks.GetType().InvokeMember("Open", System.Reflection.BindingFlags.InvokeMethod, null, workbooks, new object[] { tempHtml });
+          workbook = type.InvokeMember("ActiveWorkbook", System.Reflection.BindingFlags.GetProperty, null, excel, null);
+
+          //Ajusta o tipo da coluna para o Excel interpretar corretamente os valores.
+          List<int> cols = new List<int>();
+
+          for (int i = 0; i < fGrid.Cols; i++)
+          {
+            if (fGrid.Columns[i].Visible)
+            {
+              cols.Add(i);
+            }
+          }
+
+          object range = null;
+          string rangeLetter = null;
+
+          for (int i = 0; i < cols.Count; i++)
+          {
+            var idx = cols[i];
+
+            rangeLetter = GetRange(i);
+            rangeLetter = rangeLetter + ":" + rangeLetter;
+
+            if (fGrid.Columns[idx].NumberFormat.Contains("#0.") || !fGrid.Columns[idx].NumberFormat.Contains("/") && !fGrid.Columns[idx].NumberFormat.Contains("%"))
+            {
+
+              range = type.InvokeMember("Range", System.Reflection.BindingFlags.GetProperty, null, excel, new object[] { rangeLetter });
+
+
+              if (fGrid.Columns[idx].NumberFormat.Contains("#0."))
+              {
+                var format = "###,##0.00";
+                range.GetType().InvokeMember("NumberFormat", System.Reflection.BindingFlags.SetProperty, null, range, new object[] { format });
+                range.GetType().InvokeMember("ColumnWidth", System.Reflection.BindingFlags.SetProperty, null, range, new object[] { 12 });
+              }
+              else
+              {
+                range.GetType().InvokeMember("NumberFormat", System.Reflection.BindingFlags.SetProperty, null, range, new object[] { "@" });
+              }
+            }
+          }
+
+          // Cria borda para todas as células
+          rangeLetter = "A4:" + GetRange(cols.Count - 1) + (fGrid.Rows + 4 + (fGrid.Groups.Count > 0 ? 1 : 0));
+
+          range = type.InvokeMember("Range", System.Reflection.BindingFlags.GetProperty, null, excel, new object[] { rangeLetter });
+          var range2 = range.GetType().InvokeMember("Borders", System.Reflection.BindingFlags.GetProperty, null, range, null);
+          range2.GetType().InvokeMember("LineStyle", System.Reflection.BindingFlags.SetProperty, null, range2, new object[] { 0 });
+          range2.GetType().InvokeMember("Value", System.Reflection.BindingFlags.SetProperty, null, range2, new object[] { true });
+
+          // Trata nome da planilha
+          var sheet = workbook.GetType().InvokeMember("ActiveSheet", System.Reflection.BindingFlags.GetProperty, null, workbook, null);
           try
           {
-            sheet.GetType().InvokeMember("Name", System.Reflection.BindingFlags.SetProperty, null, sheet, new object[] { "Relatório" });
+            sheet.GetType().InvokeMember("Name", System.Reflection.BindingFlags.SetProperty, null, sheet, new object[] { fGrid.Parent.Text });
           }
-          catch (Exception ex1)
+          catch (Exception ex)
           {
+            try
+            {
+              sheet.GetType().InvokeMember("Name", System.Reflection.BindingFlags.SetProperty, null, sheet, new object[] { "Relatório" });
+            }
+            catch (Exception ex1)
+            {
 
+            }
           }
+
+          // Grava o Excel
+          workbook.GetType().InvokeMember("SaveAs", System.Reflection.BindingFlags.InvokeMethod, null, workbook, new object[] { arquivo, -4143 });
         }
+        catch (Exception)
+        {
+          retorno = false;
+        }
+        finally
+        {
+          // Finaliza
+          if (workbook != null)
+          {
+            workbook.GetType().InvokeMember("Close", System.Reflection.BindingFlags.InvokeMethod, null, workbook, null);
+          }
+          if (excel != null)
+          {
+            excel.GetType().InvokeMember("Quit", System.Reflection.BindingFlags.InvokeMethod, null, excel, null);
+          }
 
-        // Grava o Excel
-        workbook.GetType().InvokeMember("SaveAs", System.Reflection.BindingFlags.InvokeMethod, null, workbook, new object[] { arquivo, -4143 });
+          // Deleta o arquivo temporario
+          ArquivoUtil.Deletar(tempHtml);
 
-        // Finaliza
-        workbook.GetType().InvokeMember("Close", System.Reflection.BindingFlags.InvokeMethod, null, workbook, null);
-        type.InvokeMember("Quit", System.Reflection.BindingFlags.InvokeMethod, null, excel, null);
-
-        // Deleta o arquivo temporario
-        ArquivoUtil.Deletar(tempHtml);
-
-        excel = null;
+          excel = null;
+        }
       }
 
       return retorno;

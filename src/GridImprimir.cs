@@ -300,6 +300,8 @@ namespace Garlavel
             y++;
 
             // imprimir páginas enquanto as linhas não terminarem
+            if (fLinha >= fLinhas - 1)
+                return false;
             do
             {
                 if ((fStatus != null) && fStatus.Cancelada)
@@ -388,6 +390,7 @@ namespace Garlavel
         void fPrinter_EndPrint(object sender, PrintEventArgs e)
         {
             fLinhaSeparadora.Dispose();
+            fTextFont?.Dispose();
             if (fStatus != null)
             {
                 fStatus.Dispose();
@@ -398,6 +401,7 @@ namespace Garlavel
         void fPrinter_BeginPrint(object sender, PrintEventArgs e)
         {
             fLinhaSeparadora = new Pen(Brushes.Black, 0.5f);
+            fPagina = 0;
         }
 
         StringAlignment getAlign(DataGridViewContentAlignment align)

@@ -102,6 +102,7 @@ namespace Garlavel
             fLarguraPagina = getPagwWidth((float)pdf.Width);
             fLinhasPorPagina = (int)(((float)pdf.Height + (float)(pdf.TrimMargins.Top * 2)) / (fLinhaHeight + 3));
             fLinhas = fGrid.Rows + 1;
+            fColunas.Clear();
             for (int i = 0; i < fGrid.Columns.Count; i++)
             {
                 if (fGrid.Columns[i].Visible)
@@ -285,6 +286,7 @@ namespace Garlavel
             }
             i++;
             int gLinha = 0;
+            if (fLinha >= fLinhas - 1) { return false; }
             do
             {
                 if (fStatus != null)
@@ -343,6 +345,7 @@ namespace Garlavel
         void fPrinter_EndPrint(object sender, System.Drawing.Printing.PrintEventArgs e)
         {
             fLinhaSeparadora.Dispose();
+            fTextFont?.Dispose();
             if (fStatus != null)
             {
                 fStatus.Dispose();
@@ -353,6 +356,7 @@ namespace Garlavel
         void fPrinter_BeginPrint(object sender, System.Drawing.Printing.PrintEventArgs e)
         {
             fLinhaSeparadora = new Pen(Brushes.Black, 0.5f);
+            fPagina = 0;
         }
 
         void fPrinter_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
@@ -378,6 +382,7 @@ namespace Garlavel
                 // A última linha tem de caber na página (em paisagem, a conta acima passa dela)
                 fLinhasPorPagina = Math.Min(fLinhasPorPagina, (int)(pageBounds.Height / fLinhaHeight));
                 fLinhas = fGrid.Rows + 1;
+                fColunas.Clear();
                 for (int ic = 0; ic < fGrid.Cols; ic++)
                 {
                     if (fGrid.Columns[ic].Visible)
@@ -495,6 +500,7 @@ namespace Garlavel
 
             // Colunas (dados)
             int gLinha = 0;
+            if (fLinha >= fLinhas - 1) { e.HasMorePages = false; return; }
             do
             {
                 if (fStatus != null)

@@ -189,6 +189,34 @@ namespace Garlavel.Tests
         }
 
         [Fact]
+        public void FormImpressao_SemImpressoraMarcaPdfELinhasNaoNumericas()
+        {
+            NaTela(() =>
+            {
+                FormImpressao.MostrarImpressoraPDF = true;
+                var form = new FormImpressao();
+                try
+                {
+                    Passos(() => form.ShowDialog(),
+                        () =>
+                        {
+                            var lista = Ache<AxListView>(form, "listImpressoras");
+                            for (int i = 1; i <= lista.ListItems.Count; i++) lista.ListItems[i].Selected = false;
+                            Ache<CheckBox>(form, "ckGarlavelPDF").Checked = true;
+                            Ache<Control>(form, "textoLinhas").Text = "abc";
+                            Ache<AxPushButton>(form, "Imprimir").PerformClick();
+                            return true;
+                        });
+                }
+                finally
+                {
+                    FormImpressao.MostrarImpressoraPDF = false;
+                }
+                Assert.True(form.DialogResult == DialogResult.OK && form.IsPDFPrinter && form.IntervaloLinhas == 0);
+            });
+        }
+
+        [Fact]
         public void FormImpressaoStatus_ProgressoECancelar()
         {
             NaTela(() =>
@@ -265,6 +293,19 @@ namespace Garlavel.Tests
             Assert.Matches("Relatório \\[Estoque\\].*<TABLE.*<TR><TH ALIGN=\"LEFT\">Produto</TH><TH ALIGN=\"RIGHT\">Qtde</TH></TR>\\s*"
                 + "<TR><TD ALIGN=\"LEFT\">Parafuso</TD><TD ALIGN=\"RIGHT\">3</TD></TR>\\s*<TR>.*Porca.*</TR>\\s*</TABLE>\\s*<BR>\\s*Total: 11<BR>", html.Replace("\n", " "));
             Assert.False(html.Contains("1,50") || File.Exists(Path.Combine(fPasta, "Template.html")));
+        }
+
+        [Fact]
+        public void GridExportarXlsSSDBGRID_SemExcelOuSemPasta_DevolveFalso()
+        {
+            var grade = Grade("Produto");
+            grade.Parent = new Form { Text = "Relatório" };
+            grade.AddItem("Parafuso");
+            var exportar = new GridExportarXlsSSDBGRID(grade, new HostInfo(null));
+            // o Excel não abre aqui: sem exceção, e o html temporário é apagado
+            Assert.False(exportar.Exportar(Path.Combine(fPasta, "grade.xls"), new[] { "Total: 1" }));
+            Assert.False(File.Exists(Path.Combine(fPasta, "Temp.html")));
+            Assert.False(exportar.Exportar(Path.Combine(fPasta, "nao-existe", "grade.xls"), new[] { "Total: 1" }));
         }
     }
 }

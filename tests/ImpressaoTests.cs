@@ -96,6 +96,25 @@ namespace Garlavel.Tests
             Assert.Empty(Application.OpenForms.OfType<FormImpressaoStatus>());
         }
 
+        [Fact]
+        public void GradeSemLinhas_ImprimeSoOCabecalho()
+        {
+            Assert.Contains("Cliente", ImprimirPdf(() => new GridImprimir(fHost, Grade(Pedidos(0))).Imprimir("Linha 1", "", "", ""), false, 0));
+            Assert.Contains("Cliente", ImprimirPdf(() => new GridImprimirSSDBGRID(fHost, Sheridan(0)).Imprimir("Linha 1", "", "", ""), false, 0));
+            Assert.Contains("Linha 1", ImprimirCups(() => new GridImprimirSSDBGRID(fHost, Sheridan(0)).Imprimir("Linha 1", "", "", ""), false, "Cliente"));
+        }
+
+        [Fact]
+        public void MesmoObjeto_ImprimeDeNovoIgual()
+        {
+            var grid = new GridImprimir(fHost, Grade(Pedidos(100)));
+            var sheridan = new GridImprimirSSDBGRID(fHost, Sheridan(100));
+            Func<string> imprimir = () => ImprimirCups(() => grid.Imprimir("", "", "", ""), false, "Cliente 100")
+                + ImprimirPdf(() => sheridan.Imprimir("", "", "", ""), false, 100)
+                + ImprimirCups(() => sheridan.Imprimir("", "", "", ""), false, "Cliente 100");
+            Assert.Equal(Regex.Matches(imprimir(), "Cliente").Count, Regex.Matches(imprimir(), "Cliente").Count);
+        }
+
         #region Apoio
 
         static DataTable Pedidos(int linhas)
