@@ -229,11 +229,6 @@ namespace Garlavel
                 {
                   fMestre = Convert.ToBoolean(mestre);
                 }
-
-                if (fMestre.GetValueOrDefault() && funcionario == this.Config.IdUsuario && codigo >= 1010000 && codigo <= 9030500)
-                {
-                  return true;
-                }
               }
               else
               {

@@ -231,7 +231,7 @@ namespace Garlavel
             fLandscape = opPaisagem.Value;
             if( grupoLinha.Visible)
             {
-              fIntervaloLinhas = string.IsNullOrEmpty(textoLinhas.Text) ? 0 : textoLinhas.Value;
+              fIntervaloLinhas = textoLinhas.Value;
             }
             else
             {
