@@ -1,5 +1,6 @@
 using AxSSDataWidgets_B;
-using Garlavel.Pdf;
+using PdfSharp;
+using PdfSharp.Pdf;
 using SSDataWidgets_B;
 using System;
 using System.Collections.Generic;
@@ -8,11 +9,11 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using XFont = Garlavel.Drawing.XFont;
-using XGraphics = Garlavel.Drawing.XGraphics;
-using XPen = Garlavel.Drawing.XPen;
-using XSize = Garlavel.Drawing.XSize;
-using XStringFormat = Garlavel.Drawing.XStringFormat;
+using XFont = PdfSharp.Drawing.XFont;
+using XGraphics = PdfSharp.Drawing.XGraphics;
+using XPen = PdfSharp.Drawing.XPen;
+using XSize = PdfSharp.Drawing.XSize;
+using XStringFormat = PdfSharp.Drawing.XStringFormat;
 
 namespace Garlavel
 {
@@ -38,9 +39,9 @@ namespace Garlavel
 
         List<Tuple<int, float>> fColunas = new List<Tuple<int, float>>();
         #region Impressão PDF
-        Garlavel.Drawing.XFont xTextFont;
-        Garlavel.Drawing.XGraphics xCurrentG;
-        Garlavel.Drawing.XPen xLinhaSeparadora;
+        PdfSharp.Drawing.XFont xTextFont;
+        PdfSharp.Drawing.XGraphics xCurrentG;
+        PdfSharp.Drawing.XPen xLinhaSeparadora;
         bool xErro;
         #endregion
 
@@ -92,9 +93,9 @@ namespace Garlavel
             pdf.Orientation = landscape ? PageOrientation.Landscape : PageOrientation.Portrait;
 
             fPagina = 1;
-            xLinhaSeparadora = new Garlavel.Drawing.XPen(Garlavel.Drawing.XColors.Black, 0.5);
-            xCurrentG = Garlavel.Drawing.XGraphics.FromPdfPage(pdf);
-            xTextFont = new Garlavel.Drawing.XFont("Times New Roman", 9.5f);
+            xLinhaSeparadora = new PdfSharp.Drawing.XPen(PdfSharp.Drawing.XColors.Black, 0.5);
+            xCurrentG = PdfSharp.Drawing.XGraphics.FromPdfPage(pdf);
+            xTextFont = new PdfSharp.Drawing.XFont("Times New Roman", 9.5f);
             XSize xTextSize = xCurrentG.MeasureString("X", xTextFont);
             DIF_TOP = 0;
             fLinhaHeight = (float)xTextSize.Height;
@@ -125,7 +126,7 @@ namespace Garlavel
             {
                 fPagina++;
                 pdf = document.AddPage();
-                xCurrentG = Garlavel.Drawing.XGraphics.FromPdfPage(pdf);
+                xCurrentG = PdfSharp.Drawing.XGraphics.FromPdfPage(pdf);
             }
 
             // Fechar a janela de status
@@ -195,15 +196,15 @@ namespace Garlavel
             XStringFormat format = new XStringFormat();
             int i = 0;
             xCurrentG.DrawString(fLinha1, xTextFont, Brushes.Black, NewRectangle(0, i * fLinhaHeight, getPagwWidth((float)page.Width), (float)fLinhaHeight));
-            format.Alignment = Garlavel.Drawing.XStringAlignment.Far;
+            format.Alignment = PdfSharp.Drawing.XStringAlignment.Far;
             RectangleF rect = NewRectangle(0, i * fLinhaHeight, getPagwWidth((float)page.Width), (float)fLinhaHeight);
-            xCurrentG.DrawString(string.Format("Garlavel - Gestão Comercial {0} - {1:dd/MM/yyyy - HH:mm} - Pág. {2}", fVersao, DateTime.Now, fPagina), xTextFont, Garlavel.Drawing.XBrushes.Black, rect, format);
+            xCurrentG.DrawString(string.Format("Garlavel - Gestão Comercial {0} - {1:dd/MM/yyyy - HH:mm} - Pág. {2}", fVersao, DateTime.Now, fPagina), xTextFont, PdfSharp.Drawing.XBrushes.Black, rect, format);
             i = 1;
             rect = NewRectangle(0, i * fLinhaHeight, getPagwWidth((float)page.Width), (float)fLinhaHeight);
             xCurrentG.DrawString(fLinha2, xTextFont, Brushes.Black, rect);
             i = 2;
             rect = NewRectangle(0, i * fLinhaHeight, getPagwWidth((float)page.Width), (float)fLinhaHeight);
-            xCurrentG.DrawString(fLinha3, xTextFont, Garlavel.Drawing.XBrushes.Black, rect);
+            xCurrentG.DrawString(fLinha3, xTextFont, PdfSharp.Drawing.XBrushes.Black, rect);
             xCurrentG.DrawLine(xLinhaSeparadora, new PointF(rect.Left, rect.Top), new PointF(rect.Right - rect.Left, rect.Top));
             RectangleF r = new RectangleF();
             float columnWidth = 0;
@@ -234,19 +235,19 @@ namespace Garlavel
                         {
                             if (fGrid.Groups[gi].CaptionAlignment == Constants_CaptionAlignment.ssCaptionAlignmentCenter)
                             {
-                                format.Alignment = Garlavel.Drawing.XStringAlignment.Center;
+                                format.Alignment = PdfSharp.Drawing.XStringAlignment.Center;
                             }
                             else if (fGrid.Groups[gi].CaptionAlignment == Constants_CaptionAlignment.ssCaptionAlignmentLeft)
                             {
-                                format.Alignment = Garlavel.Drawing.XStringAlignment.Near;
+                                format.Alignment = PdfSharp.Drawing.XStringAlignment.Near;
                             }
                             else if (fGrid.Groups[gi].CaptionAlignment == Constants_CaptionAlignment.ssCaptionAlignmentRight)
                             {
-                                format.Alignment = Garlavel.Drawing.XStringAlignment.Far;
+                                format.Alignment = PdfSharp.Drawing.XStringAlignment.Far;
                             }
                             else
                             {
-                                format.Alignment = Garlavel.Drawing.XStringAlignment.Near;
+                                format.Alignment = PdfSharp.Drawing.XStringAlignment.Near;
                             }
 
                             r = new RectangleF(columnWidth, i * fLinhaHeight, fGrid.Groups[gi].Width * scale, (float)fLinhaHeight);
@@ -263,23 +264,23 @@ namespace Garlavel
                 {
                     if (fGrid.Columns[gi.Item1].Alignment == Constants_CaptionAlignment.ssCaptionAlignmentCenter)
                     {
-                        format.Alignment = Garlavel.Drawing.XStringAlignment.Center;
+                        format.Alignment = PdfSharp.Drawing.XStringAlignment.Center;
                     }
                     else if (fGrid.Columns[gi.Item1].Alignment == Constants_CaptionAlignment.ssCaptionAlignmentLeft)
                     {
-                        format.Alignment = Garlavel.Drawing.XStringAlignment.Near;
+                        format.Alignment = PdfSharp.Drawing.XStringAlignment.Near;
                     }
                     else if (fGrid.Columns[gi.Item1].Alignment == Constants_CaptionAlignment.ssCaptionAlignmentRight)
                     {
-                        format.Alignment = Garlavel.Drawing.XStringAlignment.Far;
+                        format.Alignment = PdfSharp.Drawing.XStringAlignment.Far;
                     }
                     else
                     {
-                        format.Alignment = Garlavel.Drawing.XStringAlignment.Near;
+                        format.Alignment = PdfSharp.Drawing.XStringAlignment.Near;
                     }
                     r = NewRectangle(columnWidth, i * fLinhaHeight, gi.Item2, (float)fLinhaHeight);
                     r.Inflate(-MARGEM_COLUNA, 0);
-                    xCurrentG.DrawString(fGrid.Columns[gi.Item1].Caption, xTextFont, Garlavel.Drawing.XBrushes.Black, r, format);
+                    xCurrentG.DrawString(fGrid.Columns[gi.Item1].Caption, xTextFont, PdfSharp.Drawing.XBrushes.Black, r, format);
                     r.Inflate(MARGEM_COLUNA, 0);
                     columnWidth += gi.Item2;
                 }
@@ -302,25 +303,25 @@ namespace Garlavel
                 {
                     if (fGrid.Columns[gi.Item1].Alignment == Constants_CaptionAlignment.ssCaptionAlignmentCenter)
                     {
-                        format.Alignment = Garlavel.Drawing.XStringAlignment.Center;
+                        format.Alignment = PdfSharp.Drawing.XStringAlignment.Center;
                     }
                     else if (fGrid.Columns[gi.Item1].Alignment == Constants_CaptionAlignment.ssCaptionAlignmentLeft)
                     {
-                        format.Alignment = Garlavel.Drawing.XStringAlignment.Near;
+                        format.Alignment = PdfSharp.Drawing.XStringAlignment.Near;
                     }
                     else if (fGrid.Columns[gi.Item1].Alignment == Constants_CaptionAlignment.ssCaptionAlignmentRight)
                     {
-                        format.Alignment = Garlavel.Drawing.XStringAlignment.Far;
+                        format.Alignment = PdfSharp.Drawing.XStringAlignment.Far;
                     }
                     else
                     {
-                        format.Alignment = Garlavel.Drawing.XStringAlignment.Near;
+                        format.Alignment = PdfSharp.Drawing.XStringAlignment.Near;
                     }
                     string s = string.Format("{0}", fGrid.Columns[gi.Item1].CellText(fGrid.GetBookmark(fLinha)));
 
                     r = NewRectangle(columnWidth, i * fLinhaHeight, gi.Item2, (float)fLinhaHeight);
                     r.Inflate(-MARGEM_COLUNA, 0);
-                    xCurrentG.DrawString(s, xTextFont, Garlavel.Drawing.XBrushes.Black, r, format);
+                    xCurrentG.DrawString(s, xTextFont, PdfSharp.Drawing.XBrushes.Black, r, format);
                     r.Inflate(MARGEM_COLUNA, 0);
                     columnWidth += gi.Item2;
                 }

@@ -1,10 +1,12 @@
+// Stand-in for PDFsharp's PdfDocument and PdfPage (see XGraphics.cs).
+
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
 
-namespace Garlavel.Pdf
+namespace PdfSharp
 {
     /// <summary>
     /// Orientação da página
@@ -14,7 +16,10 @@ namespace Garlavel.Pdf
         Portrait,
         Landscape
     }
+}
 
+namespace PdfSharp.Pdf
+{
     /// <summary>
     /// Documento PDF: páginas A4 com texto nas fontes padrão do PDF e linhas
     /// </summary>

@@ -1,9 +1,15 @@
+// Stand-in for PDFsharp's GDI+ build (namespaces PdfSharp, PdfSharp.Drawing and PdfSharp.Pdf), which is
+// not served here: the served PDFsharp is the Core build, without the System.Drawing overloads
+// (RectangleF, PointF, Brush) that GridImprimir and GridImprimirSSDBGRID call, and with no fonts
+// on Linux. It writes A4 pages with text in the PDF's standard fonts and lines; only the members
+// src/ calls.
+
 using System;
 using System.Drawing;
 using System.Text;
-using Garlavel.Pdf;
+using PdfSharp.Pdf;
 
-namespace Garlavel.Drawing
+namespace PdfSharp.Drawing
 {
     #region Tipos auxiliares
 
