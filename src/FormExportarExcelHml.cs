@@ -167,7 +167,7 @@ namespace Garlavel
 
         string nomeLoja = "";
         string nomeTabela = string.Format("{0}", fGrid.Parent.Text);
-        string fLojas = "";
+        string lojas = "";
 
         if (fInfo != null)
         {
@@ -183,11 +183,11 @@ namespace Garlavel
 
         if (html)
         {
-          new GridExportarHtml(fGrid).Exportar(nomeLoja, nomeTabela, fLojas, arquivo);
+          new GridExportarHtml(fGrid).Exportar(nomeLoja, nomeTabela, lojas, arquivo);
         }
         else
         {
-          new GridExportarXls(fGrid).Exportar(nomeLoja, nomeTabela, fLojas, arquivo);
+          new GridExportarXls(fGrid).Exportar(nomeLoja, nomeTabela, lojas, arquivo);
         }
 
         Cursor.Current = Cursors.Default;

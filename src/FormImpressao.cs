@@ -19,7 +19,7 @@ namespace Garlavel
         private const string PDF_PRINTER_NOME = "Garlavel PDF";
 
         private XtremeSuiteControls.ListViewItem vItemPadrao;
-        private XtremeSuiteControls.ListViewItem vItemGarlavelPDV;
+        private XtremeSuiteControls.ListViewItem vItemGarlavelPDF;
 
         private HostInfo fHostInfo;
         private DbSeguranca fSeguranca;
@@ -166,10 +166,10 @@ namespace Garlavel
                 {
                     this.ckGarlavelPDF.Checked = false;
                 }
-                vItemGarlavelPDV = listImpressoras.ListItems.Add(Missing.Value, Missing.Value, Garlavel.FormImpressao.PDF_PRINTER_NOME, GetIconGarlavelPDF());
+                vItemGarlavelPDF = listImpressoras.ListItems.Add(Missing.Value, Missing.Value, Garlavel.FormImpressao.PDF_PRINTER_NOME, GetIconGarlavelPDF());
                 if (ckGarlavelPDF.Checked)
                 {
-                    vItemGarlavelPDV.Selected = true;
+                    vItemGarlavelPDF.Selected = true;
                 }                
             }
             else
@@ -273,7 +273,7 @@ namespace Garlavel
 
         private void ckGarlavelPDF_CheckedChanged(object sender, EventArgs e)
         {
-            if (vItemGarlavelPDV == null)
+            if (vItemGarlavelPDF == null)
             {
                 return;
             }
@@ -289,31 +289,31 @@ namespace Garlavel
                 }
                 
 
-                if (vItemGarlavelPDV.Icon == ICON_GARLAVEL_PDF_NORMAL)
+                if (vItemGarlavelPDF.Icon == ICON_GARLAVEL_PDF_NORMAL)
                 {
-                    vItemGarlavelPDV.Icon = ICON_GARLAVEL_PDF_PADRAO;
+                    vItemGarlavelPDF.Icon = ICON_GARLAVEL_PDF_PADRAO;
                 }
             }
             else
             {
-                if (vItemGarlavelPDV.Icon == ICON_GARLAVEL_PDF_PADRAO)
+                if (vItemGarlavelPDF.Icon == ICON_GARLAVEL_PDF_PADRAO)
                 {
-                    vItemGarlavelPDV.Icon = ICON_GARLAVEL_PDF_NORMAL;
+                    vItemGarlavelPDF.Icon = ICON_GARLAVEL_PDF_NORMAL;
                 }
                 if (vItemPadrao != null)
                 {
                     vItemPadrao.Icon = 88;
                 } 
             }
-            if ((vItemGarlavelPDV.Icon == ICON_GARLAVEL_PDF_NAO_INSTALADO) || (vItemGarlavelPDV.Icon == ICON_GARLAVEL_PDF_ATUALIZAR))
+            if ((vItemGarlavelPDF.Icon == ICON_GARLAVEL_PDF_NAO_INSTALADO) || (vItemGarlavelPDF.Icon == ICON_GARLAVEL_PDF_ATUALIZAR))
             {
                 if (GarlavelPDF_Atualizado())
                 {
-                    vItemGarlavelPDV.Icon = this.GetIconGarlavelPDF();
+                    vItemGarlavelPDF.Icon = this.GetIconGarlavelPDF();
                 }
             }
-            vItemGarlavelPDV.Selected = false;
-            vItemGarlavelPDV.Selected = true;
+            vItemGarlavelPDF.Selected = false;
+            vItemGarlavelPDF.Selected = true;
 
             if (vItemPadrao != null)
             {
@@ -326,9 +326,9 @@ namespace Garlavel
                 itemSelecionado.Selected = false;
                 itemSelecionado.Selected = true;
             }
-            if ((ckGarlavelPDF.Checked) && (!vItemGarlavelPDV.Selected))
+            if ((ckGarlavelPDF.Checked) && (!vItemGarlavelPDF.Selected))
             {
-                vItemGarlavelPDV.Selected = true;
+                vItemGarlavelPDF.Selected = true;
             }
             if (fSeguranca != null)
             {

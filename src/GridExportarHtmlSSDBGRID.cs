@@ -11,12 +11,12 @@ namespace Garlavel
   public class GridExportarHtmlSSDBGRID
   {
     private AxSSDBGrid fGrid;
-    private HostInfo HostInfo;
+    private HostInfo fHostInfo;
 
     public GridExportarHtmlSSDBGRID(AxSSDBGrid grid, HostInfo hostInfo)
     {
       this.fGrid = grid;
-      this.HostInfo = hostInfo;
+      this.fHostInfo = hostInfo;
     }
 
     public bool Exportar(string arquivo, string[] rodapes = null)
@@ -27,7 +27,7 @@ namespace Garlavel
       sbTemplate.AppendLine("<HTML>");
       sbTemplate.AppendLine("<BODY>");
       sbTemplate.AppendLine("<FONT FACE=\"MS Sans Serif\" SIZE=\"1\" >");
-      sbTemplate.AppendLine($@"{this.HostInfo.LicNomeFilial }  - Garlavel - Gestão Comercial Versão {this.HostInfo.LicVersao} - {DateTime.Now.ToString("dd/MM/yyyy HH:mm")}<BR>");
+      sbTemplate.AppendLine($@"{this.fHostInfo.LicNomeFilial }  - Garlavel - Gestão Comercial Versão {this.fHostInfo.LicVersao} - {DateTime.Now.ToString("dd/MM/yyyy HH:mm")}<BR>");
       sbTemplate.AppendLine($@"{this.fGrid.Parent.Text} [{{SSREPLACE CAPTION}}]<BR>");
       sbTemplate.AppendLine(@"<BR>");
       sbTemplate.AppendLine(@"{SSREPLACE TABLE GRPHEAD COLHEAD DATA B U EM STRIKE SIZE COLOR BGCOLOR ALIGN LEVELS}");

@@ -229,18 +229,18 @@ namespace Garlavel
             XStringFormat stringFormat = new XStringFormat();
             RectangleF area = new RectangleF(), celula = new RectangleF();
             int y = 0;
-            int intervalorSeparador = 0;
+            int intervaloSeparador = 0;
             Action incIntervaloLinhas = new Action(() =>
             {
-                intervalorSeparador++;
-                if ((fIntervaloLinhas > 0) && (intervalorSeparador == fIntervaloLinhas))
+                intervaloSeparador++;
+                if ((fIntervaloLinhas > 0) && (intervaloSeparador == fIntervaloLinhas))
                 {
                     xCurrentG.DrawLine(
                       xLinhaSeparadora,
                       new PointF(0, celula.Bottom + DIF_TOP),
                       new PointF(area.Right - area.Left, celula.Bottom + DIF_TOP)
                       );
-                    intervalorSeparador = 0;
+                    intervaloSeparador = 0;
                 }
             });
 

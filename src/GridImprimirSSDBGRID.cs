@@ -100,7 +100,7 @@ namespace Garlavel
             DIF_TOP = 0;
             fLinhaHeight = (float)xTextSize.Height;
             fLinhaHeight = fLinhaHeight * 1.031f;
-            fLarguraPagina = getPagwWidth((float)pdf.Width);
+            fLarguraPagina = getPageWidth((float)pdf.Width);
             fLinhasPorPagina = (int)(((float)pdf.Height + (float)(pdf.TrimMargins.Top * 2)) / (fLinhaHeight + 3));
             fLinhas = fGrid.Rows + 1;
             fColunas.Clear();
@@ -195,15 +195,15 @@ namespace Garlavel
         {
             XStringFormat format = new XStringFormat();
             int i = 0;
-            xCurrentG.DrawString(fLinha1, xTextFont, Brushes.Black, NewRectangle(0, i * fLinhaHeight, getPagwWidth((float)page.Width), (float)fLinhaHeight));
+            xCurrentG.DrawString(fLinha1, xTextFont, Brushes.Black, NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), (float)fLinhaHeight));
             format.Alignment = PdfSharp.Drawing.XStringAlignment.Far;
-            RectangleF rect = NewRectangle(0, i * fLinhaHeight, getPagwWidth((float)page.Width), (float)fLinhaHeight);
+            RectangleF rect = NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), (float)fLinhaHeight);
             xCurrentG.DrawString(string.Format("Garlavel - Gestão Comercial {0} - {1:dd/MM/yyyy - HH:mm} - Pág. {2}", fVersao, DateTime.Now, fPagina), xTextFont, PdfSharp.Drawing.XBrushes.Black, rect, format);
             i = 1;
-            rect = NewRectangle(0, i * fLinhaHeight, getPagwWidth((float)page.Width), (float)fLinhaHeight);
+            rect = NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), (float)fLinhaHeight);
             xCurrentG.DrawString(fLinha2, xTextFont, Brushes.Black, rect);
             i = 2;
-            rect = NewRectangle(0, i * fLinhaHeight, getPagwWidth((float)page.Width), (float)fLinhaHeight);
+            rect = NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), (float)fLinhaHeight);
             xCurrentG.DrawString(fLinha3, xTextFont, PdfSharp.Drawing.XBrushes.Black, rect);
             xCurrentG.DrawLine(xLinhaSeparadora, new PointF(rect.Left, rect.Top), new PointF(rect.Right - rect.Left, rect.Top));
             RectangleF r = new RectangleF();
@@ -223,9 +223,9 @@ namespace Garlavel
                             groupsIndex.Add(ig);
                         }
                     }
-                    if (groupWidth > getPagwWidth((float)page.Width))
+                    if (groupWidth > getPageWidth((float)page.Width))
                     {
-                        scale = getPagwWidth((float)page.Width) / groupWidth;
+                        scale = getPageWidth((float)page.Width) / groupWidth;
                     }
 
                     if (groupsIndex.Count > 0)
@@ -556,7 +556,7 @@ namespace Garlavel
             e.HasMorePages = true;
         }
 
-        private float getPagwWidth(float width)
+        private float getPageWidth(float width)
         {
             return width * 0.98f;
         }
