@@ -53,7 +53,7 @@ namespace Garlavel
                 if (Layouts[c].IDColumnOrder > 0)
                 {
                     Layouts[c].ColLastOrder = Ex.OrdenacoesV6(Layouts[c].IDColumnOrder, Ex.Config.IdUsuario, false, Layouts[c].ColDefaultOrder);
-                    Layouts[c].LastOrder = (Ex.OrdenacoesV6(Layouts[c].IDColumnSort, Ex.Config.IdUsuario, false, (Layouts[c].DefaultSort ? 1 : 0)) == 0 ? false : true);
+                    Layouts[c].LastOrder = (Ex.OrdenacoesV6(Layouts[c].IDColumnSort, Ex.Config.IdUsuario, false, (Layouts[c].DefaultSort ? 1 : 0)) != 0);
                 }
             }
         }
@@ -87,7 +87,7 @@ namespace Garlavel
             }
             Layouts[l].ColLastOrder = colIndex;
             Ex.OrdenacoesV6(Layouts[l].IDColumnOrder, Ex.Config.IdUsuario, true, Layouts[l].ColLastOrder);
-            Ex.OrdenacoesV6(Layouts[l].IDColumnSort, Ex.Config.IdUsuario, true, (Layouts[l].LastOrder == false ? 0 : 1));
+            Ex.OrdenacoesV6(Layouts[l].IDColumnSort, Ex.Config.IdUsuario, true, (Layouts[l].LastOrder ? 1 : 0));
         }
 
         /// <summary>

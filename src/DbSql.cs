@@ -864,7 +864,7 @@ namespace Garlavel {
 					retorno = Convert.ToInt32(value).ToString();
 				} else if (dataType == typeof(short) || dataType == typeof(int) || dataType == typeof(Int64) || dataType == typeof(UInt32) || dataType == typeof(UInt64)) {
 					retorno = value.ToString();
-				} else if (dataType == typeof(decimal) || dataType == typeof(float) || dataType == typeof(double) || dataType == typeof(float)) {
+				} else if (dataType == typeof(decimal) || dataType == typeof(float) || dataType == typeof(double)) {
 					retorno = value.ToString().Replace(",", ".");
 				} else if (dataType == typeof(string)) {
 					retorno = String.Format("'{0}'", value.ToString().Replace("'", "''"));
@@ -880,9 +880,9 @@ namespace Garlavel {
 						DateTime dateValue = (DateTime)value;
 						TimeSpan time = dateValue.TimeOfDay;
 						if (time.Ticks == 0) {
-							retorno = String.Format(dateFormat, (DateTime)value);
+							retorno = String.Format(dateFormat, dateValue);
 						} else {
-							retorno = String.Format(dateTimeFormat, (DateTime)value);
+							retorno = String.Format(dateTimeFormat, dateValue);
 						}
 					} else {
 						DateTime data = new DateTime(0);

@@ -95,7 +95,7 @@ namespace Garlavel
           {
             if (((DataTable)fGrid.DataSource).Columns[col.DataPropertyName].DataType.Equals(typeof(DateTime)))
             {
-              if (col.DataPropertyName.ToString() == "DATA_TRANSMISSAO" && row.Cells["datadeenvio"].Value.ToString() == "" )
+              if (col.DataPropertyName == "DATA_TRANSMISSAO" && row.Cells["datadeenvio"].Value.ToString() == "" )
               {
                               openQuotes = "";
                               endQuotes = ""; 
@@ -111,7 +111,7 @@ namespace Garlavel
           {
             if (((DataView)fGrid.DataSource).Table.Columns[col.DataPropertyName].DataType.Equals(typeof(DateTime)))
             {
-              if (col.DataPropertyName.ToString() == "DATA_TRANSMISSAO" && row.Cells["datadeenvio"].Value.ToString() == "")
+              if (col.DataPropertyName == "DATA_TRANSMISSAO" && row.Cells["datadeenvio"].Value.ToString() == "")
               {
                 openQuotes = "";
                 endQuotes = "";
@@ -172,7 +172,7 @@ namespace Garlavel
       {
          hex = "#" + c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2");
       }
-      catch(Exception ex) 
+      catch(Exception) 
       {
       }
 

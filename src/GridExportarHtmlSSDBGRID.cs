@@ -41,7 +41,7 @@ namespace Garlavel
       {
         File.WriteAllText(template, sbTemplate.ToString(), Encoding.Default);
 
-        fGrid.Export((Constants_ExportType)1, (Constants_ExportFlags)263, arquivo, template);
+        fGrid.Export(Constants_ExportType.ssExportTypeHTML, (Constants_ExportFlags)263, arquivo, template);
 
         if (rodapes != null && rodapes.Length > 0)
         {
@@ -69,7 +69,7 @@ namespace Garlavel
           }
         }
       }
-      catch (Exception ex)
+      catch (Exception)
       {
         retorno = false;
       }

@@ -91,13 +91,13 @@ namespace Garlavel
         {
           sheet.GetType().InvokeMember("Name", System.Reflection.BindingFlags.SetProperty, null, sheet, new object[] { this.fGrid.Parent.Text });
         }
-        catch (Exception ex)
+        catch (Exception)
         {
           try
           {
             sheet.GetType().InvokeMember("Name", System.Reflection.BindingFlags.SetProperty, null, sheet, new object[] { "Relatório" });
           }
-          catch (Exception ex1)
+          catch (Exception)
           {
 
           }
@@ -114,7 +114,7 @@ namespace Garlavel
 
         ret = true;
       }
-      catch (Exception ex)
+      catch (Exception)
       {
         excel = null;
         ret = false;
@@ -135,9 +135,9 @@ namespace Garlavel
       string retorno = string.Empty;
       if (div > 0)
       {
-        retorno += Convert.ToChar(65 + Convert.ToChar(div - 1)).ToString();
+        retorno += Convert.ToChar(65 + div - 1).ToString();
       }
-      retorno += Convert.ToChar(65 + Convert.ToChar(resto)).ToString();
+      retorno += Convert.ToChar(65 + resto).ToString();
 
       return retorno;
     }

@@ -37,16 +37,16 @@ namespace Garlavel
       sbTemplate.AppendLine("</HTML>");
 
       string template = Path.Combine(Path.GetDirectoryName(arquivo), "Template.html");
-      string tempHtml = Path.Combine(Path.GetDirectoryName(arquivo), "Temp.html"); ;
+      string tempHtml = Path.Combine(Path.GetDirectoryName(arquivo), "Temp.html");
 
 
       try
       {
         File.WriteAllText(template, sbTemplate.ToString(), Encoding.Default);
 
-        fGrid.Export((Constants_ExportType)1, (Constants_ExportFlags)263, tempHtml, template);
+        fGrid.Export(Constants_ExportType.ssExportTypeHTML, (Constants_ExportFlags)263, tempHtml, template);
       }
-      catch (Exception ex)
+      catch (Exception)
       {
         retorno = false;
       }
@@ -151,13 +151,13 @@ namespace Garlavel
           {
             sheet.GetType().InvokeMember("Name", System.Reflection.BindingFlags.SetProperty, null, sheet, new object[] { fGrid.Parent.Text });
           }
-          catch (Exception ex)
+          catch (Exception)
           {
             try
             {
               sheet.GetType().InvokeMember("Name", System.Reflection.BindingFlags.SetProperty, null, sheet, new object[] { "Relatório" });
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
 
             }
@@ -200,9 +200,9 @@ namespace Garlavel
       string retorno = string.Empty;
       if (div > 0)
       {
-        retorno += Convert.ToChar(65 + Convert.ToChar(div - 1)).ToString();
+        retorno += Convert.ToChar(65 + div - 1).ToString();
       }
-      retorno += Convert.ToChar(65 + Convert.ToChar(resto)).ToString();
+      retorno += Convert.ToChar(65 + resto).ToString();
 
       return retorno;
     }

@@ -195,15 +195,15 @@ namespace Garlavel
         {
             XStringFormat format = new XStringFormat();
             int i = 0;
-            xCurrentG.DrawString(fLinha1, xTextFont, Brushes.Black, NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), (float)fLinhaHeight));
+            xCurrentG.DrawString(fLinha1, xTextFont, Brushes.Black, NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), fLinhaHeight));
             format.Alignment = PdfSharp.Drawing.XStringAlignment.Far;
-            RectangleF rect = NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), (float)fLinhaHeight);
+            RectangleF rect = NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), fLinhaHeight);
             xCurrentG.DrawString(string.Format("Garlavel - Gestão Comercial {0} - {1:dd/MM/yyyy - HH:mm} - Pág. {2}", fVersao, DateTime.Now, fPagina), xTextFont, PdfSharp.Drawing.XBrushes.Black, rect, format);
             i = 1;
-            rect = NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), (float)fLinhaHeight);
+            rect = NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), fLinhaHeight);
             xCurrentG.DrawString(fLinha2, xTextFont, Brushes.Black, rect);
             i = 2;
-            rect = NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), (float)fLinhaHeight);
+            rect = NewRectangle(0, i * fLinhaHeight, getPageWidth((float)page.Width), fLinhaHeight);
             xCurrentG.DrawString(fLinha3, xTextFont, PdfSharp.Drawing.XBrushes.Black, rect);
             xCurrentG.DrawLine(xLinhaSeparadora, new PointF(rect.Left, rect.Top), new PointF(rect.Right - rect.Left, rect.Top));
             RectangleF r = new RectangleF();
@@ -250,7 +250,7 @@ namespace Garlavel
                                 format.Alignment = PdfSharp.Drawing.XStringAlignment.Near;
                             }
 
-                            r = new RectangleF(columnWidth, i * fLinhaHeight, fGrid.Groups[gi].Width * scale, (float)fLinhaHeight);
+                            r = new RectangleF(columnWidth, i * fLinhaHeight, fGrid.Groups[gi].Width * scale, fLinhaHeight);
                             r.Inflate(-MARGEM_COLUNA, 0);
                             xCurrentG.DrawString(fGrid.Groups[gi].Caption, xTextFont, Brushes.Black, r, format);
                             r.Inflate(MARGEM_COLUNA, 0);
@@ -278,7 +278,7 @@ namespace Garlavel
                     {
                         format.Alignment = PdfSharp.Drawing.XStringAlignment.Near;
                     }
-                    r = NewRectangle(columnWidth, i * fLinhaHeight, gi.Item2, (float)fLinhaHeight);
+                    r = NewRectangle(columnWidth, i * fLinhaHeight, gi.Item2, fLinhaHeight);
                     r.Inflate(-MARGEM_COLUNA, 0);
                     xCurrentG.DrawString(fGrid.Columns[gi.Item1].Caption, xTextFont, PdfSharp.Drawing.XBrushes.Black, r, format);
                     r.Inflate(MARGEM_COLUNA, 0);
@@ -319,7 +319,7 @@ namespace Garlavel
                     }
                     string s = string.Format("{0}", fGrid.Columns[gi.Item1].CellText(fGrid.GetBookmark(fLinha)));
 
-                    r = NewRectangle(columnWidth, i * fLinhaHeight, gi.Item2, (float)fLinhaHeight);
+                    r = NewRectangle(columnWidth, i * fLinhaHeight, gi.Item2, fLinhaHeight);
                     r.Inflate(-MARGEM_COLUNA, 0);
                     xCurrentG.DrawString(s, xTextFont, PdfSharp.Drawing.XBrushes.Black, r, format);
                     r.Inflate(MARGEM_COLUNA, 0);
@@ -406,15 +406,15 @@ namespace Garlavel
                 }
             }
             int i = 0;
-            e.Graphics.DrawString(fLinha1, fTextFont, Brushes.Black, new RectangleF(0, i * fLinhaHeight, pageBounds.Width, (float)fLinhaHeight));
+            e.Graphics.DrawString(fLinha1, fTextFont, Brushes.Black, new RectangleF(0, i * fLinhaHeight, pageBounds.Width, fLinhaHeight));
             format.Alignment = StringAlignment.Far;
-            RectangleF rect = new RectangleF(0, i * fLinhaHeight, pageBounds.Width, (float)fLinhaHeight);
+            RectangleF rect = new RectangleF(0, i * fLinhaHeight, pageBounds.Width, fLinhaHeight);
             e.Graphics.DrawString(string.Format("Garlavel - Gestão Comercial {0} - {1:dd/MM/yyyy - HH:mm} - Pág. {2}", fVersao, DateTime.Now, fPagina), fTextFont, Brushes.Black, rect, format);
             i = 1;
-            rect = new RectangleF(0, i * fLinhaHeight, pageBounds.Width, (float)fLinhaHeight);
+            rect = new RectangleF(0, i * fLinhaHeight, pageBounds.Width, fLinhaHeight);
             e.Graphics.DrawString(fLinha2, fTextFont, Brushes.Black, rect);
             i = 2;
-            rect = new RectangleF(0, i * fLinhaHeight, pageBounds.Width, (float)fLinhaHeight);
+            rect = new RectangleF(0, i * fLinhaHeight, pageBounds.Width, fLinhaHeight);
             e.Graphics.DrawString(fLinha3, fTextFont, Brushes.Black, rect);
             e.Graphics.DrawLine(fLinhaSeparadora, new PointF(rect.Left, rect.Top), new PointF(rect.Right - rect.Left, rect.Top));
             RectangleF r = new RectangleF();
@@ -437,7 +437,7 @@ namespace Garlavel
                     }
                     if (groupWidth > pageBounds.Width)
                     {
-                        scale = (float)pageBounds.Width / groupWidth;
+                        scale = pageBounds.Width / groupWidth;
                     }
 
                     if (groupsIndex.Count > 0)
@@ -462,7 +462,7 @@ namespace Garlavel
                                 format.Alignment = StringAlignment.Near;
                             }
 
-                            r = new RectangleF(columnWidth, i * fLinhaHeight, fGrid.Groups[gi].Width * scale, (float)fLinhaHeight);
+                            r = new RectangleF(columnWidth, i * fLinhaHeight, fGrid.Groups[gi].Width * scale, fLinhaHeight);
                             r.Inflate(-MARGEM_COLUNA, 0);
                             e.Graphics.DrawString(fGrid.Groups[gi].Caption, fTextFont, Brushes.Black, r, format);
                             r.Inflate(MARGEM_COLUNA, 0);
@@ -490,7 +490,7 @@ namespace Garlavel
                     {
                         format.Alignment = StringAlignment.Near;
                     }
-                    r = new RectangleF(columnWidth, i * fLinhaHeight, gi.Item2, (float)fLinhaHeight);
+                    r = new RectangleF(columnWidth, i * fLinhaHeight, gi.Item2, fLinhaHeight);
                     r.Inflate(-MARGEM_COLUNA, 0);
                     e.Graphics.DrawString(fGrid.Columns[gi.Item1].Caption, fTextFont, Brushes.Black, r, format);
                     r.Inflate(MARGEM_COLUNA, 0);
@@ -532,7 +532,7 @@ namespace Garlavel
                         format.Alignment = StringAlignment.Near;
                     }
                     string texto = string.Format("{0}", fGrid.Columns[gi.Item1].CellText(fGrid.GetBookmark(fLinha)));
-                    r = new RectangleF(columnWidth, i * fLinhaHeight, gi.Item2, (float)fLinhaHeight);
+                    r = new RectangleF(columnWidth, i * fLinhaHeight, gi.Item2, fLinhaHeight);
                     r.Inflate(-MARGEM_COLUNA, 0);
                     e.Graphics.DrawString(texto, fTextFont, Brushes.Black, r, format);
                     r.Inflate(MARGEM_COLUNA, 0);

@@ -418,7 +418,7 @@ namespace Garlavel.Controls
             {
                 fMarcando = true;
                 //se todas estiver marcada quando clico na primeira deixa marcado
-                if (e.CurrentValue == CheckState.Checked && (int)e.NewValue == 0 && e.Index == 0 && ((fListBox.Items[0] as ItemLista).Codigo == 0))
+                if (e.CurrentValue == CheckState.Checked && e.NewValue == CheckState.Unchecked && e.Index == 0 && ((fListBox.Items[0] as ItemLista).Codigo == 0))
                 {
                     e.NewValue = CheckState.Checked;
                     fListBox.SetItemChecked(e.Index, true);
@@ -426,7 +426,7 @@ namespace Garlavel.Controls
                     AtualizarDescricao();
                 }
                 //se ela não estiver marcada desmarco ela.
-                else if (e.Index > 0 && (int)e.NewValue == 0 && ((fListBox.Items[0] as ItemLista).Codigo == 0))
+                else if (e.Index > 0 && e.NewValue == CheckState.Unchecked && ((fListBox.Items[0] as ItemLista).Codigo == 0))
                 {
                     //se for o último item marcado, ele não será desmarcado.
                     if(fListBox.CheckedItems.Count == 1) 
@@ -438,7 +438,7 @@ namespace Garlavel.Controls
                     else
                     {
                         fListBox.SetItemChecked(0, false);
-                        fListBox.SetItemChecked(e.Index, (e.NewValue == CheckState.Checked ? true : false));
+                        fListBox.SetItemChecked(e.Index, e.NewValue == CheckState.Checked);
                         fMarcando = false;
                     }
 
@@ -459,7 +459,7 @@ namespace Garlavel.Controls
                 else
                 {
                     //se marcar tudo marca a opção também
-                    if ((fListBox.Items[0] as ItemLista).Codigo == 0 && e.Index > 0 && (e.NewValue == CheckState.Checked ? true : false))
+                    if ((fListBox.Items[0] as ItemLista).Codigo == 0 && e.Index > 0 && e.NewValue == CheckState.Checked)
                     {
                         bool marcou = true;
 
@@ -477,7 +477,7 @@ namespace Garlavel.Controls
                         }
                     }
 
-                    fListBox.SetItemChecked(e.Index, (e.NewValue == CheckState.Checked ? true : false));
+                    fListBox.SetItemChecked(e.Index, e.NewValue == CheckState.Checked);
                     fMarcando = false;
                     AtualizarDescricao();
                 }
@@ -552,7 +552,7 @@ namespace Garlavel.Controls
                 {
                     if (fListBox.GetItemChecked(c))
                     {
-                        unidades.Add((fListBox.Items[c] as ItemLista).Nome.ToString() + " - " + (fListBox.Items[c] as ItemLista).Codigo.ToString());
+                        unidades.Add((fListBox.Items[c] as ItemLista).Nome + " - " + (fListBox.Items[c] as ItemLista).Codigo.ToString());
                         quant++;
                     }
 
