@@ -351,8 +351,6 @@ namespace Garlavel {
 					command.CommandText = String.Format("DELETE FROM {0} WHERE {1} = {2}", tabela, campo, fConnection is OleDbConnection ? "?" : "@valor");
 					command.ExecuteNonQuery();
 				}
-			} catch (Exception) {
-				throw;
 			} finally {
 				if (closeAfterExecute) {
 					CloseConnection();
